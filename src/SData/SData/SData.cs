@@ -33,6 +33,12 @@ namespace SData
         public m_TabMng mng_Tab { get; set; }
         //Конструкторы
 
+        static SData()
+        {
+            //кодовая страница 1251 для чтения/записи SPB
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         public SData()
         {
             ReadOnly = false;
