@@ -419,7 +419,11 @@ namespace SData
 		private int return_elem_eDeleting_For(int formula_id)
 		{
 			if (eNeededDeletingFor != null)
-				return eNeededDeletingFor(formula_id);
+			{
+				int result = eNeededDeletingFor(formula_id);
+				foreach (List<int> formula_ids in ST_analog_elem_id_TO_formula_ids) formula_ids.RemoveAll(id => id == 0);
+				return result;
+			}
 			else
 				return -1;
 		}
@@ -667,6 +671,11 @@ namespace SData
                 if (common.id > ElemAnID) common.id = common.id - 1;
             }
             spm_objects_common.Remove(spec);
+            foreach (int nomstm in new List<int>(ST_NomStMod_id_TO_analog_elem_id.Keys))
+            {
+                if (ST_NomStMod_id_TO_analog_elem_id[nomstm] == ElemAnID) ST_NomStMod_id_TO_analog_elem_id.Remove(nomstm);
+                else if (ST_NomStMod_id_TO_analog_elem_id[nomstm] > ElemAnID) ST_NomStMod_id_TO_analog_elem_id[nomstm] -= 1;
+            }
 
             // идентификаторы параметров =============================================
             List<int> par_idens = ST_analog_elem_id_TO_par_idens[ElemAnID];
@@ -691,7 +700,6 @@ namespace SData
                 {
                     int formula_id = formula_ids[i];
                     eNeedToDeleteFormula(formula_id);
-                    FixST_analog_elem_id_TO_for_after_Delete(formula_id);
                 }
             }
             else
@@ -1329,7 +1337,7 @@ namespace SData
 				var TIP_bytesstemp = System.Text.Encoding.GetEncoding(1251).GetBytes(npc_elem.type.ToString() ?? "");
 				TIP_position = s_utils.copyByteArrayToByteArray(TIP_bytesstemp, TIP_bytes, TIP_size, TIP_position);
 				// TELO ======================================================================
-				var TELO_bytesstemp = System.BitConverter.GetBytes(npc_elem.telo);
+				var TELO_bytesstemp = System.Text.Encoding.GetEncoding(1251).GetBytes(npc_elem.telo.ToString());
 				TELO_position = s_utils.copyByteArrayToByteArray(TELO_bytesstemp, TELO_bytes, TELO_size, TELO_position);
 				// RESH ======================================================================
 				var RESH_bytestemp = System.BitConverter.GetBytes(npc_elem.resh);

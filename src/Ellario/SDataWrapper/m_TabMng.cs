@@ -110,35 +110,27 @@ namespace SData
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "TABL", 1, _TABL.Length, _TABL);
             Message("-Записали TABL (" + _TABL.Length + " байт, " + _TABL.Length / 1 + " элементов)", 85);
-            _TABL = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stnTBL", 1, _stnTBL.Length, _stnTBL);
             Message("-Записали stnTBL (" + _stnTBL.Length + " байт, " + _stnTBL.Length / 8 + " элементов)", 85);
-            _stnTBL = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "kstTBL", 1, _kstTBL.Length, _kstTBL);
             Message("-Записали kstTBL (" + _kstTBL.Length + " байт, " + _kstTBL.Length / 4 + " элементов)", 85);
-            _kstTBL = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "SHAPKA", 1, _SHAPKA.Length, _SHAPKA);
             Message("-Записали SHAPKA (" + _SHAPKA.Length + " байт, " + _SHAPKA.Length / 1 + " элементов)", 85);
-            _SHAPKA = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stSHPK", 1, _stSHPK.Length, _stSHPK);
             Message("-Записали stSHPK (" + _stSHPK.Length + " байт, " + _stSHPK.Length / 8 + " элементов)", 85);
-            _stSHPK = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stTABL", 1, _stTABL.Length, _stTABL);
             Message("-Записали stTABL (" + _stTABL.Length + " байт, " + _stTABL.Length / 8 + " элементов)", 85);
-            _stTABL = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stzTBL", 1, _stzTBL.Length, _stzTBL);
             Message("-Записали stzTBL (" + _stzTBL.Length + " байт, " + _stzTBL.Length / 8 + " элементов)", 85);
-            _stzTBL = new byte[0];
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "zTBL", 1, _zTBL.Length, _zTBL);
             Message("-Записали zTBL (" + _zTBL.Length + " байт, " + _zTBL.Length / 1 + " элементов)", 85);
-            _zTBL = new byte[0];
             //--------------------------------------------------
             VBaz.baz_wykbz(Segment);
             System.GC.Collect();

@@ -541,9 +541,7 @@ namespace SData
         private String SplitFilePath(String filepath)
         {
             String[] spl = filepath.Split(System.IO.Path.DirectorySeparatorChar);
-            if (spl.Length > 1)
-                return spl[spl.Length - 1];
-            return "";
+            return spl[spl.Length - 1];
         }
 
         //загрузить дерево из SPB

@@ -142,7 +142,7 @@ namespace SData
         public void DeleteSMod(i_Element element) //не удаление, а взведение пометки об удалении
         {
             if (element.id <= 0) return;
-            if (element.id < spm_opstrm.Count) { deleted[element.id] = true; element.nomstm = 0; }
+            if (element.nomstm < spm_opstrm.Count) { deleted[element.nomstm] = true; element.nomstm = 0; }
         }
 
         public delegate Dictionary<int, string> eNeededElemIDsDictDelegate(int nomstm);
@@ -337,7 +337,7 @@ namespace SData
                 s.kwkon = BitConverter.ToInt32(inputInByte, i * b + 0);
                 s.adkon = BitConverter.ToInt32(inputInByte, i * b + 4);
                 s.ngkon = BitConverter.ToInt32(inputInByte, i * b + 8);
-                s.tpsmod = Encoding.GetEncoding(1251).GetString(inputInByte, i * b + 12, 16);
+                s.tpsmod = Encoding.GetEncoding(1251).GetString(inputInByte, i * b + 12, 16).TrimEnd(' ');
                 s.dlsmod = BitConverter.ToInt32(inputInByte, i * b + 28);
                 s.adsmod = BitConverter.ToInt32(inputInByte, i * b + 32);
                 s.dlpara = BitConverter.ToInt32(inputInByte, i * b + 36);
@@ -486,7 +486,7 @@ namespace SData
             int by = 0;
             foreach (string key in kp)
             {
-                if (by > 32) { h = h + 1; by = -1; }
+                if (by > 31) { h = h + 1; by = 0; }
                 by = by + 1;
             }
             int w = ep.Length;
