@@ -7,6 +7,31 @@ namespace SDataTests
     public class SModTests
     {
         [Fact]
+        public void StructuralModelIsLinkedToAnElementByNomstm()
+        {
+            SData.SData data = TestModel.New();
+            int system = data.AddElem("S", "S", 0);
+            int pump = data.AddElem("Насос", "PUMP", system);
+            data.GetElem(pump).metka = "N1";
+            data.AddKontur(system, "P", "Давление", "", true, false, false);
+
+            int smod = data.CreateSMod();
+            i_SMod model = data.GetSMod(smod);
+            model.Atsep.Add(pump);
+            model.Apara.Add(7);
+            model.SMod["N1"] = new List<string> { "P" };
+            data.GetElem(system).nomstm = smod;
+
+            i_Element linked = data.GetElem(smod, SData.SData.GetElemHint.byNomStModID);
+            Assert.Equal(system, linked.id);
+            Assert.Equal(new List<int> { pump }, linked.Atsep);
+            Assert.Equal("GRM", model.tpsmod);
+            i_SMod loaded = TestModel.SaveAndLoad(data).GetSMod(smod);
+            Assert.Equal(new List<int> { 7 }, loaded.Apara);
+            Assert.Equal(new List<string> { "P" }, loaded.SMod["N1"]);
+        }
+
+        [Fact]
         public void DeleteSModMarksTheElementsModel()
         {
             SData.SData data = TestModel.New();
