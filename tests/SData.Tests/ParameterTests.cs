@@ -25,6 +25,11 @@ namespace SDataTests
             Assert.Equal(new List<string> { "Q", "H", "Марка" }, data.GetPars(a).ConvertAll(p => p.name));
             Assert.Equal(new List<string> { "3,5", "2,25", "НЦ-10" }, data.GetPars(b).ConvertAll(p => p.value_smart));
             Assert.Equal(q, data.GetElem(a).AparameterID["Q"]);
+            //текст сравнивается с текстом
+            data.GetPar(m).value_smart = "НЦ-10";
+            Assert.False(data.GetPar(m).modified);
+            data.GetPar(m).value_smart = "НЦ-20";
+            Assert.True(data.GetPar(m).modified);
         }
 
         [Fact]

@@ -37,15 +37,23 @@ namespace SDataTests
             SData.SData data = TestModel.New();
             int root = data.AddElem("R", "R", 0);
             int elem = data.AddElem("A", "A", root);
+            data.GetElem(data.AddElem("B", "B", elem)).metka = "B";
+            data.AddKontur(elem, "P", "", "", false, false, false);
             int smod = data.CreateSMod();
             int other = data.CreateSMod();
             data.GetElem(elem).nomstm = smod;
+            data.GetSMod(smod).SMod["B"] = new List<string> { "P" };
+            data.GetSMod(smod).GRas["B"] = new List<string> { "B" };
 
             data.mng_SMod.DeleteSMod(data.GetElem(elem));
 
             Assert.True(data.GetSMod(smod).deleted);
             Assert.False(data.GetSMod(other).deleted);
             Assert.Equal(0, data.GetElem(elem).nomstm);
+            //модель без элемента загружается без матриц
+            i_SMod loaded = TestModel.SaveAndLoad(data).GetSMod(smod);
+            Assert.Empty(loaded.SMod);
+            Assert.Empty(loaded.GRas);
         }
 
         [Fact]
@@ -65,17 +73,24 @@ namespace SDataTests
             int system = data.AddElem("S", "S", 0);
             for (int k = 1; k <= 33; k++)
                 data.AddKontur(system, "K" + k, "", "", false, false, false);
-            data.GetElem(data.AddElem("N1", "N", system)).metka = "N1";
-            data.GetElem(data.AddElem("N2", "N", system)).metka = "N2";
+            for (int n = 1; n <= 34; n++)
+                data.GetElem(data.AddElem("N" + n, "N", system)).metka = "N" + n;
             int smod = data.CreateSMod();
             data.GetElem(system).nomstm = smod;
             List<string> row = new List<string> { "K1", "K8", "K9", "K32", "K33" };
             data.GetSMod(smod).SMod["N1"] = row;
+            List<string> graf = new List<string> { "N2", "N9", "N33", "N34" };
+            data.GetSMod(smod).GRas["N1"] = graf;
+            data.GetSMod(smod).GRas["N34"] = new List<string> { "N1" };
 
-            Dictionary<string, List<string>> loaded = TestModel.SaveAndLoad(data).GetSMod(smod).SMod;
+            i_SMod model = TestModel.SaveAndLoad(data).GetSMod(smod);
+            Dictionary<string, List<string>> loaded = model.SMod;
 
             Assert.Equal(row, loaded["N1"]);
             Assert.Empty(loaded["N2"]);
+            Assert.Equal(graf, model.GRas["N1"]);
+            Assert.Equal(new List<string> { "N1" }, model.GRas["N34"]);
+            Assert.Empty(model.GRas["N2"]);
         }
     }
 }

@@ -362,7 +362,10 @@ namespace SData
         //  event д запрашивает словарь id контуров из элемента
         Dictionary<int, string> Emng_SMod_eNeededPropIDsDict(int nomstm)
         {
-            return mng_Kontur.GetDictKontLocalIDtoKontMetka(mng_Elem.GetST_exemplar_elem_id_TO_properties()[mng_Elem.GetElem(nomstm, m_ElemMng.GetElemHint.byNomStModID).id]);
+            i_Element elem = mng_Elem.GetElem(nomstm, m_ElemMng.GetElemHint.byNomStModID);
+            if (elem != null)
+                return mng_Kontur.GetDictKontLocalIDtoKontMetka(mng_Elem.GetST_exemplar_elem_id_TO_properties()[elem.id]);
+            return new Dictionary<int, string>();
         }
         //выжрать из Мат. Моделей
         //  event д запрашивает словарь меток контуров из элемента
@@ -377,7 +380,10 @@ namespace SData
         //  event д запрашивает словарь id элементов из элемента
         Dictionary<int, string> Emng_SMod_eNeededElemIDsDict(int nomstm)
         {
-            return mng_Elem.GetDictLocalElemIDtoElemMetka(mng_Elem.GetElem(nomstm, m_ElemMng.GetElemHint.byNomStModID).id);
+            i_Element elem = mng_Elem.GetElem(nomstm, m_ElemMng.GetElemHint.byNomStModID);
+            if (elem != null)
+                return mng_Elem.GetDictLocalElemIDtoElemMetka(elem.id);
+            return new Dictionary<int, string>();
         }
         //выжрать из Мат. Моделей
         //  event д запрашивает словарь меток элементов из элемента

@@ -39,12 +39,12 @@ namespace SData
         {
             int LengthSize = 0;
             LengthSize += SerrializedStruct<TSegmBaseTitle>.TypeSize();
-            Razdels = GenerateRazdelsTitleFromBZFile(@"C:\spm\exe\SPM.BZ");
+            Razdels = GenerateRazdelsTitleFromBZFile(BZFile);
             LengthSize += SerrializedStruct<TRazdelTitle>.TypeSize() * Razdels.Count;
             byte[] result = new byte[LengthSize];
             TSegmBaseTitle test_base = new TSegmBaseTitle();
             test_base.sName = "test_base";
-            test_base.RazdelCount = 4;
+            test_base.RazdelCount = Razdels.Count;
             test_base.ModifyDate = "111";
             byte[] _test_base = test_base.ToArray();
             int result_index = 0;

@@ -533,6 +533,7 @@ namespace SData
         {
             Dictionary<string, List<string>> resultDictionary = new Dictionary<string, List<string>>();
             if (matr_ints.Count < 2) return resultDictionary;
+            if (DictElemIDsToMetka.Count <= 0) return resultDictionary;
 
             int bitsInOneRow = matr_ints[0];
             int rowCount = matr_ints[1];
@@ -541,9 +542,9 @@ namespace SData
             for (int i = 1; i <= rowCount; i++)
             {
                 List<string> ValMarksList = new List<string>();
+                int num_in_bm = 1;
                 for (int j = 0; j < bitsInOneRow; j++, indMatrIntsList++)
                 {
-                    int num_in_bm = 1;
                     BitArray bitarray = new BitArray(matr_ints.GetRange(indMatrIntsList, 1).ToArray());
 
                     for (int k = 0; k < bitarray.Count; k++)
@@ -568,11 +569,11 @@ namespace SData
             string[] ep = new string[DictMetkaToElemIDs.Count]; //( порядок предполагается как в итогоом бит-векторе)
             DictMetkaToElemIDs.Keys.CopyTo(ep, 0);
 
-            int h = 0;
+            int h = 1;
             int by = 0;
             foreach (string key in ep)
             {
-                if (by > 32) { h = h + 1; by = -1; }
+                if (by > 31) { h = h + 1; by = 0; }
                 by = by + 1;
             }
             int w = ep.Length;
@@ -590,8 +591,8 @@ namespace SData
                     for (int k = 0; k < ep.Length; k++)
                     {
                         if (MatrMarksDict[ep[j]].Contains(ep[k])) be.Add(true); else be.Add(false);
-                        if (be.Count > 8)
-                            blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(be.ToArray())));
+                        if (be.Count == 8 || k == ep.Length - 1)
+                        { blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(be.ToArray()))); be = new List<bool>(); }
                     } 
                 }
 

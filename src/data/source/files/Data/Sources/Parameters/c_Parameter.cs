@@ -44,7 +44,7 @@ namespace SData
             {
                 float f = float.Parse("1234,567");
                 float.TryParse(value.Replace('.', ','), out f);
-                if (!added && _parameter_value[_par_id].value_f != f)
+                if (!added && (_parameter_iden[_par_iden_id].type == 4 ? _parameter_value[_par_id].value_t != value.Trim() : _parameter_value[_par_id].value_f != f))
                     modified = true;
                 if (_parameter_iden[_par_iden_id].type == 4)
                     _parameter_value[_par_id].value_t = value.Trim();
