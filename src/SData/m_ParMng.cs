@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using SData.Utilities;
 
 
 namespace SData
@@ -289,7 +290,6 @@ namespace SData
             #region собственно логика
             List<int> exemplar_elem_ids = eNeededElemExemplarIDs(elem_exemplar_id);
             c_Parameter_value par_value = spm_parameters_values[par_value_id];
-            c_Parameter_identification par_iden = spm_parameters_iden[par_value.id_par_iden];
 
             int par_iden_id = par_value.id_par_iden;
             List<int> par_values_ids = new List<int>();
@@ -372,103 +372,103 @@ namespace SData
             vsegmCS.VBaz.baz_wklbz(ref bazb, 4, filename);
             System.GC.Collect();
 
-            int buf_length_STPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("STPAR", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_STPAR = new List<global::SData.Utilities.s_utils.ST>(); 
-                buf_STPAR.Add(new global::SData.Utilities.s_utils.ST());
-                buf_STPAR.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("STPAR", 1, buf_length_STPAR, bazb)));
-            Message("-Считали STPAR (" + buf_length_STPAR + " байт, " + buf_length_STPAR / 8 + " элементов)", 85);
+            int buf_length_STPAR = s_utils.getRazdelItemsCount("STPAR", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_STPAR = new List<s_utils.ST>(); 
+                buf_STPAR.Add(new s_utils.ST());
+                buf_STPAR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPAR", 1, buf_length_STPAR, bazb)));
+            Message("-Считали STPAR (" + buf_length_STPAR + " байт, " + buf_length_STPAR / Constants.ST_LENGTH + " элементов)", 85);
 
-            int buf_length_STPRAN = global::SData.Utilities.s_utils.getRazdelItemsCount("STPRAN", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_STPRAN = new List<global::SData.Utilities.s_utils.ST>();
-                buf_STPRAN.Add(new global::SData.Utilities.s_utils.ST());
-                buf_STPRAN.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("STPRAN", 1, buf_length_STPRAN, bazb)));
-            Message("-Считали STPRAN (" + buf_length_STPRAN + " байт, " + buf_length_STPRAN / 8 + " элементов)", 85);
+            int buf_length_STPRAN = s_utils.getRazdelItemsCount("STPRAN", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_STPRAN = new List<s_utils.ST>();
+                buf_STPRAN.Add(new s_utils.ST());
+                buf_STPRAN.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPRAN", 1, buf_length_STPRAN, bazb)));
+            Message("-Считали STPRAN (" + buf_length_STPRAN + " байт, " + buf_length_STPRAN / Constants.ST_LENGTH + " элементов)", 85);
 
-            int buf_length_STIDEN = global::SData.Utilities.s_utils.getRazdelItemsCount("STIDEN", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_STIDEN = new List<global::SData.Utilities.s_utils.ST>();
-                buf_STIDEN.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("STIDEN", 1, buf_length_STIDEN, bazb)));
-            Message("-Считали STIDEN (" + buf_length_STIDEN + " байт, " + buf_length_STIDEN / 8 + " элементов)", 85);
+            int buf_length_STIDEN = s_utils.getRazdelItemsCount("STIDEN", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_STIDEN = new List<s_utils.ST>();
+                buf_STIDEN.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STIDEN", 1, buf_length_STIDEN, bazb)));
+            Message("-Считали STIDEN (" + buf_length_STIDEN + " байт, " + buf_length_STIDEN / Constants.ST_LENGTH + " элементов)", 85);
 
-            int buf_length_TPPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("TPPAR", bazb) * 4;
+            int buf_length_TPPAR = s_utils.getRazdelItemsCount("TPPAR", bazb) * Constants.INT_32_LENGTH;
                 List<int> buf_TPPAR = new List<int>();
                 buf_TPPAR.Add(0);
-                buf_TPPAR.AddRange(global::SData.Utilities.s_utils.getIntFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("TPPAR", 1, buf_length_TPPAR, bazb)));
-            Message("-Считали TPPAR (" + buf_length_TPPAR + " байт, " + buf_length_TPPAR / 4 + " элементов)", 85);
+                buf_TPPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TPPAR", 1, buf_length_TPPAR, bazb)));
+            Message("-Считали TPPAR (" + buf_length_TPPAR + " байт, " + buf_length_TPPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
-            int buf_length_KONPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("KONPAR", bazb);
+            int buf_length_KONPAR = s_utils.getRazdelItemsCount("KONPAR", bazb);
                 List<char> buf_KONPAR = new List<char>();
                 buf_KONPAR.Add('!');
-                buf_KONPAR.AddRange(global::SData.Utilities.s_utils.getCharFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("KONPAR", 1, buf_length_KONPAR, bazb)));
+                buf_KONPAR.AddRange(s_utils.getCharFromBinary(s_utils.getBytesFromSPBRazdel("KONPAR", 1, buf_length_KONPAR, bazb)));
             Message("-Считали KONPAR (" + buf_length_KONPAR + " байт, " + buf_length_KONPAR + " элементов)", 85);
 
-            int buf_length_STKMPR = global::SData.Utilities.s_utils.getRazdelItemsCount("STKMPR", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_STKMPR = new List<global::SData.Utilities.s_utils.ST>();
-                buf_STKMPR.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("STKMPR", 1, buf_length_STKMPR, bazb)));
-            Message("-Считали STKMPR (" + buf_length_STKMPR + " байт, " + buf_length_STKMPR / 8 + " элементов)", 85);
+            int buf_length_STKMPR = s_utils.getRazdelItemsCount("STKMPR", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_STKMPR = new List<s_utils.ST>();
+                buf_STKMPR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STKMPR", 1, buf_length_STKMPR, bazb)));
+            Message("-Считали STKMPR (" + buf_length_STKMPR + " байт, " + buf_length_STKMPR / Constants.ST_LENGTH + " элементов)", 85);
 
 
-            int buf_length_IDEN = global::SData.Utilities.s_utils.getRazdelItemsCount("IDEN", bazb);
+            int buf_length_IDEN = s_utils.getRazdelItemsCount("IDEN", bazb);
                 List<string> buf_IDEN = new List<string>();
                 buf_IDEN.Add("");
-                buf_IDEN.AddRange(global::SData.Utilities.s_utils.getStringFormBinaryByST(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("IDEN", 1, buf_length_IDEN, bazb), buf_STIDEN));
+                buf_IDEN.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("IDEN", 1, buf_length_IDEN, bazb), buf_STIDEN));
             Message("-Считали IDEN (" + buf_length_IDEN + " байт, " + buf_length_IDEN + " элементов)", 85);
             buf_STIDEN.Clear(); buf_STIDEN.TrimExcess();
 
-            int buf_length_KMPR = global::SData.Utilities.s_utils.getRazdelItemsCount("KMPR", bazb);
+            int buf_length_KMPR = s_utils.getRazdelItemsCount("KMPR", bazb);
                 List<string> buf_KMPR = new List<string>();
                 buf_KMPR.Add("");
-                buf_KMPR.AddRange(global::SData.Utilities.s_utils.getStringFormBinaryByST(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("KMPR", 1, buf_length_KMPR, bazb), buf_STKMPR));
+                buf_KMPR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("KMPR", 1, buf_length_KMPR, bazb), buf_STKMPR));
             Message("-Считали KMPR (" + buf_length_KMPR + " байт, " + buf_length_KMPR + " элементов)", 85);
             buf_STKMPR.Clear(); buf_STKMPR.TrimExcess();
 
 
-            int buf_length_PAR = global::SData.Utilities.s_utils.getRazdelItemsCount("PAR", bazb) * 4;
+            int buf_length_PAR = s_utils.getRazdelItemsCount("PAR", bazb) * Constants.INT_32_LENGTH;
                 List<float> buf_PAR = new List<float>();
                 buf_PAR.Add(0);
-                buf_PAR.AddRange(global::SData.Utilities.s_utils.getFloatFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("PAR", 1, buf_length_PAR, bazb)));
-            Message("-Считали PAR (" + buf_length_PAR + " байт, " + buf_length_PAR / 4 + " элементов)", 85);
+                buf_PAR.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("PAR", 1, buf_length_PAR, bazb)));
+            Message("-Считали PAR (" + buf_length_PAR + " байт, " + buf_length_PAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
-            int buf_length_SAVPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("SAVPAR", bazb) * 4;
+            int buf_length_SAVPAR = s_utils.getRazdelItemsCount("SAVPAR", bazb) * Constants.INT_32_LENGTH;
                 List<float> buf_SAVPAR = new List<float>();
                 buf_SAVPAR.Add(0);
-                buf_SAVPAR.AddRange(global::SData.Utilities.s_utils.getFloatFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("SAVPAR", 1, buf_length_SAVPAR, bazb)));
-            Message("-Считали SAVPAR (" + buf_length_SAVPAR + " байт, " + buf_length_SAVPAR / 4 + " элементов)", 85);
+                buf_SAVPAR.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("SAVPAR", 1, buf_length_SAVPAR, bazb)));
+            Message("-Считали SAVPAR (" + buf_length_SAVPAR + " байт, " + buf_length_SAVPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
-            int buf_length_tipPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("tipPAR", bazb) * 4;
+            int buf_length_tipPAR = s_utils.getRazdelItemsCount("tipPAR", bazb) * Constants.INT_32_LENGTH;
                 List<int> buf_tipPAR = new List<int>();
                 buf_tipPAR.Add(33);
-                buf_tipPAR.AddRange(global::SData.Utilities.s_utils.getIntFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("tipPAR", 1, buf_length_tipPAR, bazb)));
-            Message("-Считали tipPAR (" + buf_length_tipPAR + " байт, " + buf_length_tipPAR / 4 + " элементов)", 85);
+                buf_tipPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("tipPAR", 1, buf_length_tipPAR, bazb)));
+            Message("-Считали tipPAR (" + buf_length_tipPAR + " байт, " + buf_length_tipPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
-            int buf_length_WWPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("WWPAR", bazb) * 4;
+            int buf_length_WWPAR = s_utils.getRazdelItemsCount("WWPAR", bazb) * Constants.INT_32_LENGTH;
                 List<int> buf_WWPAR = new List<int>();
                 buf_WWPAR.Add(0);
-                buf_WWPAR.AddRange(global::SData.Utilities.s_utils.getIntFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("WWPAR", 1, buf_length_WWPAR, bazb)));
-            Message("-Считали WWPAR (" + buf_length_WWPAR + " байт, " + buf_length_WWPAR / 4 + " элементов)", 85);
+                buf_WWPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WWPAR", 1, buf_length_WWPAR, bazb)));
+            Message("-Считали WWPAR (" + buf_length_WWPAR + " байт, " + buf_length_WWPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
 
-            int buf_length_STZPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("STZPAR", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_STZPAR = new List<global::SData.Utilities.s_utils.ST>();
-                buf_STZPAR.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("STZPAR", 1, buf_length_STZPAR, bazb)));
-            Message("-Считали STZPAR (" + buf_length_STZPAR + " байт, " + buf_length_STZPAR / 8 + " элементов)", 85);
+            int buf_length_STZPAR = s_utils.getRazdelItemsCount("STZPAR", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_STZPAR = new List<s_utils.ST>();
+                buf_STZPAR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZPAR", 1, buf_length_STZPAR, bazb)));
+            Message("-Считали STZPAR (" + buf_length_STZPAR + " байт, " + buf_length_STZPAR / Constants.ST_LENGTH + " элементов)", 85);
 
-            int buf_length_svSZPR = global::SData.Utilities.s_utils.getRazdelItemsCount("svSZPR", bazb) * 8;
-                List<global::SData.Utilities.s_utils.ST> buf_svSZPR = new List<global::SData.Utilities.s_utils.ST>();
-                buf_svSZPR.AddRange(global::SData.Utilities.s_utils.getSTFromBinary(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("svSZPR", 1, buf_length_svSZPR, bazb)));
-            Message("-Считали svSZPR (" + buf_length_svSZPR + " байт, " + buf_length_svSZPR / 8 + " элементов)", 85);
+            int buf_length_svSZPR = s_utils.getRazdelItemsCount("svSZPR", bazb) * Constants.ST_LENGTH;
+                List<s_utils.ST> buf_svSZPR = new List<s_utils.ST>();
+                buf_svSZPR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("svSZPR", 1, buf_length_svSZPR, bazb)));
+            Message("-Считали svSZPR (" + buf_length_svSZPR + " байт, " + buf_length_svSZPR / Constants.ST_LENGTH + " элементов)", 85);
             
 
-            int buf_length_ZPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("ZPAR", bazb);
+            int buf_length_ZPAR = s_utils.getRazdelItemsCount("ZPAR", bazb);
                 List<string> buf_ZPAR = new List<string>();
                 buf_ZPAR.Add("");
-                buf_ZPAR.AddRange(global::SData.Utilities.s_utils.getStringFormBinaryByST(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("ZPAR", 1, buf_length_ZPAR, bazb), buf_STZPAR));
+                buf_ZPAR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("ZPAR", 1, buf_length_ZPAR, bazb), buf_STZPAR));
             Message("-Считали ZPAR (" + buf_length_ZPAR + " байт, " + buf_length_ZPAR + " элементов)", 85);
             buf_STZPAR.Clear(); buf_STZPAR.TrimExcess();
 
-            int buf_length_svZPAR = global::SData.Utilities.s_utils.getRazdelItemsCount("svZPAR", bazb);
+            int buf_length_svZPAR = s_utils.getRazdelItemsCount("svZPAR", bazb);
                 List<string> buf_svZPAR = new List<string>();
                 buf_svZPAR.Add("");
-                buf_svZPAR.AddRange(global::SData.Utilities.s_utils.getStringFormBinaryByST(global::SData.Utilities.s_utils.getBytesFromSPBRazdel("svZPAR", 1, buf_length_svZPAR, bazb), buf_svSZPR));
+                buf_svZPAR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("svZPAR", 1, buf_length_svZPAR, bazb), buf_svSZPR));
             Message("-Считали svZPAR (" + buf_length_svZPAR + " байт, " + buf_length_svZPAR + " элементов)", 85);
             buf_svSZPR.Clear(); buf_svSZPR.TrimExcess();
             
@@ -492,7 +492,6 @@ namespace SData
                     {
                         int par_ind = par_adr + j;
                         int par_type = buf_TPPAR[par_ind];
-                        int par_index = par_ind;
                         bool control = false; if (buf_KONPAR[par_ind] == '+') control = true; else control = false;
 
                         c_Parameter_identification par_iden = new c_Parameter_identification(buf_IDEN[par_ind]);
@@ -522,9 +521,8 @@ namespace SData
                             int par_ident_ind = par_iden_pointer + j;
                             int par_fileInd = adressInFile + j;
                             int par_type = buf_TPPAR[par_ident_ind];
-                            int par_index = par_ident_ind;
 
-                        c_Parameter_value value_par = new c_Parameter_value(par_index);
+                        c_Parameter_value value_par = new c_Parameter_value(par_ident_ind);
                         value_par.type = par_type;
                         value_par.id_wwpar = buf_WWPAR[par_fileInd];
                         if (par_type == 4)
@@ -545,7 +543,7 @@ namespace SData
                         else
                             Message("!!! Хьюстон, у нас опять проблемы (что-то с картой хороших WWPAR) !!!", 3);
 
-                        eNeededSetParamIDsToElem(i, par_index, index);
+                        eNeededSetParamIDsToElem(i, par_ident_ind, index);
                     }
                 }
                 Message("--Сформировали параметры (" + spm_parameters_iden.Count + " идентификаторов, " + spm_parameters_values.Count + " значений)", 85);
@@ -604,32 +602,32 @@ namespace SData
             byte[] buf_STIDEN = new byte[reserveSize_STIDEN];
             int ind_STIDEN = 0;
 
-            byte[] buf_TPPAR = new byte[reserveSize_STIDEN * 4];
+            byte[] buf_TPPAR = new byte[reserveSize_STIDEN * Constants.INT_32_LENGTH];
             int ind_TPPAR = 0;
 
-            byte[] buf_STPRAN = new byte[ST_analog_elem_id_TO_par_idens.Count*8];
+            byte[] buf_STPRAN = new byte[ST_analog_elem_id_TO_par_idens.Count * Constants.ST_LENGTH];
             int ind_STPRAN = 0;
 
 
             #region заполняем буферы из svalues(данных par)
             List<string> par_names = new List<string>();
             for (int i = 1; i < reserveSize_STIDEN; i++) par_names.Add(spm_parameters_iden[i].name);
-            byte[] buf_IDEN = new byte[global::SData.Utilities.s_utils.countLettersInListOfString(par_names)];
+            byte[] buf_IDEN = new byte[s_utils.countLettersInListOfString(par_names)];
             int ind_IDEN = 0;
             par_names.Clear();
             par_names.TrimExcess();
 
-            byte[] buf_STIDEN2 = new byte[reserveSize_STIDEN * 8];
+            byte[] buf_STIDEN2 = new byte[reserveSize_STIDEN * Constants.ST_LENGTH];
             int ind_STIDEN2 = 0;
 
             List<string> par_comments = new List<string>();
             for (int i = 1; i < reserveSize_STIDEN; i++) par_comments.Add(spm_parameters_iden[i].comment);
-            byte[] buf_KMPR = new byte[global::SData.Utilities.s_utils.countLettersInListOfString(par_comments)];
+            byte[] buf_KMPR = new byte[s_utils.countLettersInListOfString(par_comments)];
             int ind_KMPR = 0;
             par_comments.Clear();
             par_comments.TrimExcess();
 
-            byte[] buf_STKMPR = new byte[reserveSize_STIDEN * 8];
+            byte[] buf_STKMPR = new byte[reserveSize_STIDEN * Constants.ST_LENGTH];
             int ind_STKMPR = 0;
 
             int cur_par_name_letter_pointer = 1;
@@ -642,8 +640,8 @@ namespace SData
                 byte[] buf_og_adres = System.BitConverter.GetBytes(current_par_ident_pointer);
                 current_par_ident_pointer += ST_analog_elem_id_TO_par_idens[i].Count;
 
-                ind_STPRAN = global::SData.Utilities.s_utils.copyByteArrayToByteArray(buf_og_lenght, buf_STPRAN, 4, ind_STPRAN);
-                ind_STPRAN = global::SData.Utilities.s_utils.copyByteArrayToByteArray(buf_og_adres, buf_STPRAN, 4, ind_STPRAN);
+                ind_STPRAN = s_utils.copyByteArrayToByteArray(buf_og_lenght, buf_STPRAN, Constants.INT_32_LENGTH, ind_STPRAN);
+                ind_STPRAN = s_utils.copyByteArrayToByteArray(buf_og_adres, buf_STPRAN, Constants.INT_32_LENGTH, ind_STPRAN);
 
                 for (int j = 0; j < ST_analog_elem_id_TO_par_idens[i].Count; j++)
                 {
@@ -653,12 +651,12 @@ namespace SData
                     string ctrl = " ";
                     if (spm_parameters_iden[par_iden_ind].control) ctrl = "+";
                     byte[] temp_konpar = System.Text.Encoding.GetEncoding(1251).GetBytes(ctrl);
-                    ind_STIDEN = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_konpar, buf_STIDEN, 1, ind_STIDEN);
+                    ind_STIDEN = s_utils.copyByteArrayToByteArray(temp_konpar, buf_STIDEN, 1, ind_STIDEN);
                     #endregion
 
                     #region файл TPPAR
                     byte[] temp_typpar = System.BitConverter.GetBytes(spm_parameters_iden[par_iden_ind].type);
-                    ind_TPPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_typpar, buf_TPPAR, 4, ind_TPPAR);
+                    ind_TPPAR = s_utils.copyByteArrayToByteArray(temp_typpar, buf_TPPAR, Constants.INT_32_LENGTH, ind_TPPAR);
                     #endregion
 
                     #region файлы IDEN & STIDEN
@@ -668,9 +666,9 @@ namespace SData
                     byte[] temp_iden_adr = System.BitConverter.GetBytes(cur_par_name_letter_pointer);
                     cur_par_name_letter_pointer += spm_parameters_iden[par_iden_ind].name.Length;
 
-                    ind_IDEN = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_iden, buf_IDEN, temp_iden.Length, ind_IDEN);
-                    ind_STIDEN2 = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_iden_len, buf_STIDEN2, 4, ind_STIDEN2);
-                    ind_STIDEN2 = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_iden_adr, buf_STIDEN2, 4, ind_STIDEN2);
+                    ind_IDEN = s_utils.copyByteArrayToByteArray(temp_iden, buf_IDEN, temp_iden.Length, ind_IDEN);
+                    ind_STIDEN2 = s_utils.copyByteArrayToByteArray(temp_iden_len, buf_STIDEN2, Constants.INT_32_LENGTH, ind_STIDEN2);
+                    ind_STIDEN2 = s_utils.copyByteArrayToByteArray(temp_iden_adr, buf_STIDEN2, Constants.INT_32_LENGTH, ind_STIDEN2);
                     #endregion
 
                     #region файлы KMPR & STKMPR
@@ -679,9 +677,9 @@ namespace SData
                     byte[] temp_com_adr = System.BitConverter.GetBytes(cur_par_comment_letter_pointer);
                     cur_par_comment_letter_pointer += spm_parameters_iden[par_iden_ind].comment.Length;
 
-                    ind_KMPR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_com, buf_KMPR, temp_com.Length, ind_KMPR);
-                    ind_STKMPR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_com_len, buf_STKMPR, 4, ind_STKMPR);
-                    ind_STKMPR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_com_adr, buf_STKMPR, 4, ind_STKMPR);
+                    ind_KMPR = s_utils.copyByteArrayToByteArray(temp_com, buf_KMPR, temp_com.Length, ind_KMPR);
+                    ind_STKMPR = s_utils.copyByteArrayToByteArray(temp_com_len, buf_STKMPR, Constants.INT_32_LENGTH, ind_STKMPR);
+                    ind_STKMPR = s_utils.copyByteArrayToByteArray(temp_com_adr, buf_STKMPR, Constants.INT_32_LENGTH, ind_STKMPR);
                     #endregion
 
                 }
@@ -691,7 +689,7 @@ namespace SData
             #region записываем все наименования параметров (тупо, единым большим куском байт по всем элементам) - IDEN & STIDEN
             vsegmCS.VBaz.bbb_zapbzb(bazb, "STPRAN", 1, ind_STPRAN, buf_STPRAN);
                 buf_STPRAN = new byte[0];
-            Message("-Записали STPRAN (" + ind_STPRAN + " байт, " + ind_STPRAN / 8 + " элементов)", 85);
+            Message("-Записали STPRAN (" + ind_STPRAN + " байт, " + ind_STPRAN / Constants.ST_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "KONPAR", 1, ind_STIDEN, buf_STIDEN);
                 buf_STIDEN = new byte[0];
@@ -699,7 +697,7 @@ namespace SData
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "TPPAR", 1, ind_TPPAR, buf_TPPAR);
                 buf_TPPAR = new byte[0];
-            Message("-Записали TPPAR (" + ind_TPPAR + " байт, " + ind_TPPAR / 4 + " элементов)", 85);
+            Message("-Записали TPPAR (" + ind_TPPAR + " байт, " + ind_TPPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "IDEN", 1, ind_IDEN, buf_IDEN);
@@ -708,7 +706,7 @@ namespace SData
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "STIDEN", 1, ind_STIDEN2, buf_STIDEN2);
                 buf_STIDEN2 = new byte[0];
-            Message("-Записали STIDEN (" + ind_STIDEN2 + " байт, " + ind_STIDEN2 / 8 + " элементов)", 85);
+            Message("-Записали STIDEN (" + ind_STIDEN2 + " байт, " + ind_STIDEN2 / Constants.ST_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "KMPR", 1, ind_KMPR, buf_KMPR);
                 buf_KMPR = new byte[0];
@@ -716,7 +714,7 @@ namespace SData
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "STKMPR", 1, ind_STKMPR, buf_STKMPR);
                 buf_STKMPR = new byte[0];
-            Message("-Записали STKMPR (" + ind_STKMPR + " байт, " + ind_STKMPR / 8 + " элементов)", 85);
+            Message("-Записали STKMPR (" + ind_STKMPR + " байт, " + ind_STKMPR / Constants.ST_LENGTH + " элементов)", 85);
             #endregion
 
             System.GC.Collect();
@@ -724,40 +722,40 @@ namespace SData
             #region заполняем буферы из value(данных par)
             int reserveSize_STPAR = spm_parameters_values.Count;
 
-            byte[] buf_PAR = new byte[reserveSize_STPAR * 4];
+            byte[] buf_PAR = new byte[reserveSize_STPAR * Constants.INT_32_LENGTH];
             int ind_PAR = 0;
 
-            byte[] buf_SAVPAR = new byte[reserveSize_STPAR * 4];
+            byte[] buf_SAVPAR = new byte[reserveSize_STPAR * Constants.INT_32_LENGTH];
             int ind_SAVPAR = 0;
 
-            byte[] buf_tipPAR = new byte[reserveSize_STPAR * 4];
+            byte[] buf_tipPAR = new byte[reserveSize_STPAR * Constants.INT_32_LENGTH];
             int ind_tipPAR = 0;
 
-            byte[] buf_WWPAR = new byte[reserveSize_STPAR * 4];
+            byte[] buf_WWPAR = new byte[reserveSize_STPAR * Constants.INT_32_LENGTH];
             int ind_WWPAR = 0;
 
-            byte[] buf_STPAR = new byte[ST_exemplar_elem_id_TO_par_values.Count * 8];
+            byte[] buf_STPAR = new byte[ST_exemplar_elem_id_TO_par_values.Count * Constants.ST_LENGTH];
             int ind_STPAR = 0;
 
 
             List<string> pars_txt = new List<string>();
             for (int i = 1; i < reserveSize_STPAR; i++) pars_txt.Add(spm_parameters_values[i].value_t); 
-            byte[] buf_ZPAR = new byte[global::SData.Utilities.s_utils.countLettersInListOfString(pars_txt)];
+            byte[] buf_ZPAR = new byte[s_utils.countLettersInListOfString(pars_txt)];
             int ind_ZPAR = 0;
             pars_txt.Clear(); 
             pars_txt.TrimExcess();
 
-            byte[] buf_STZPAR = new byte[reserveSize_STPAR * 8];
+            byte[] buf_STZPAR = new byte[reserveSize_STPAR * Constants.ST_LENGTH];
             int ind_STZPAR = 0;
 
             List<string> pars_txt_sav = new List<string>();
             for (int i = 1; i < reserveSize_STPAR; i++) pars_txt_sav.Add(spm_parameters_values[i].value_t_sav);
-            byte[] buf_svZPAR = new byte[global::SData.Utilities.s_utils.countLettersInListOfString(pars_txt_sav)];
+            byte[] buf_svZPAR = new byte[s_utils.countLettersInListOfString(pars_txt_sav)];
             int ind_svZPAR = 0;
             pars_txt_sav.Clear();
             pars_txt_sav.TrimExcess();
 
-            byte[] buf_svSZPR = new byte[reserveSize_STPAR * 8];
+            byte[] buf_svSZPR = new byte[reserveSize_STPAR * Constants.ST_LENGTH];
             int ind_svSZPR = 0;
 
 
@@ -770,8 +768,8 @@ namespace SData
                 byte[] buf_og_adres = System.BitConverter.GetBytes(cur_par_value_pointer);
                 cur_par_value_pointer += ST_exemplar_elem_id_TO_par_values[i].Count;
 
-                ind_STPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(buf_og_lenght, buf_STPAR, 4, ind_STPAR);
-                ind_STPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(buf_og_adres, buf_STPAR, 4, ind_STPAR);
+                ind_STPAR = s_utils.copyByteArrayToByteArray(buf_og_lenght, buf_STPAR, Constants.INT_32_LENGTH, ind_STPAR);
+                ind_STPAR = s_utils.copyByteArrayToByteArray(buf_og_adres, buf_STPAR, Constants.INT_32_LENGTH, ind_STPAR);
 
                 for(int j = 0; j<ST_exemplar_elem_id_TO_par_values[i].Count;j++)
                 {
@@ -779,22 +777,22 @@ namespace SData
                     
                     #region файл PAR
                     byte[] temp_val_flt = System.BitConverter.GetBytes(spm_parameters_values[par_value_ind].value_f);
-                    ind_PAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_val_flt, buf_PAR, 4, ind_PAR);
+                    ind_PAR = s_utils.copyByteArrayToByteArray(temp_val_flt, buf_PAR, Constants.INT_32_LENGTH, ind_PAR);
                     #endregion
 
                     #region файл SAVPAR
                     byte[] temp_sav_flt = System.BitConverter.GetBytes(spm_parameters_values[par_value_ind].value_f_sav);
-                    ind_SAVPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_sav_flt, buf_SAVPAR, 4, ind_SAVPAR);
+                    ind_SAVPAR = s_utils.copyByteArrayToByteArray(temp_sav_flt, buf_SAVPAR, Constants.INT_32_LENGTH, ind_SAVPAR);
                     #endregion
 
                     #region файл tipPAR
                     byte[] temp_typpar = System.BitConverter.GetBytes(spm_parameters_values[par_value_ind].type);
-                    ind_tipPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_typpar, buf_tipPAR, 4, ind_tipPAR);
+                    ind_tipPAR = s_utils.copyByteArrayToByteArray(temp_typpar, buf_tipPAR, Constants.INT_32_LENGTH, ind_tipPAR);
                     #endregion
 
                     #region файлы WWPAR
                     byte[] temp_wwpar = System.BitConverter.GetBytes(parIdSavedRelation[spm_parameters_values[par_value_ind].id_wwpar]);
-                    ind_WWPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_wwpar, buf_WWPAR, 4, ind_WWPAR);
+                    ind_WWPAR = s_utils.copyByteArrayToByteArray(temp_wwpar, buf_WWPAR, Constants.INT_32_LENGTH, ind_WWPAR);
                     #endregion
 
                     #region запись значений текстового типа в пулл ZPAR & STZPAR
@@ -803,9 +801,9 @@ namespace SData
                     byte[] temp_txt_adr = System.BitConverter.GetBytes(cur_par_value_letter_pointer);
                     cur_par_value_letter_pointer += spm_parameters_values[par_value_ind].value_t.Length;
 
-                    ind_ZPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_txt, buf_ZPAR, temp_txt.Length, ind_ZPAR);
-                    ind_STZPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_txt_len, buf_STZPAR, 4, ind_STZPAR);
-                    ind_STZPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_txt_adr, buf_STZPAR, 4, ind_STZPAR);
+                    ind_ZPAR = s_utils.copyByteArrayToByteArray(temp_txt, buf_ZPAR, temp_txt.Length, ind_ZPAR);
+                    ind_STZPAR = s_utils.copyByteArrayToByteArray(temp_txt_len, buf_STZPAR, Constants.INT_32_LENGTH, ind_STZPAR);
+                    ind_STZPAR = s_utils.copyByteArrayToByteArray(temp_txt_adr, buf_STZPAR, Constants.INT_32_LENGTH, ind_STZPAR);
                     #endregion
 
                     #region запись значений сохранённых текстовых значений в пулл svZPAR & svSZPR
@@ -814,9 +812,9 @@ namespace SData
                     byte[] temp_svtxt_adr = System.BitConverter.GetBytes(cur_par_value_txt_sav_letter_pointer);
                     cur_par_value_txt_sav_letter_pointer += spm_parameters_values[par_value_ind].value_t_sav.Length;
 
-                    ind_svZPAR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_svtxt, buf_svZPAR, temp_svtxt.Length, ind_svZPAR);
-                    ind_svSZPR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_svtxt_len, buf_svSZPR, 4, ind_svSZPR);
-                    ind_svSZPR = global::SData.Utilities.s_utils.copyByteArrayToByteArray(temp_svtxt_adr, buf_svSZPR, 4, ind_svSZPR);
+                    ind_svZPAR = s_utils.copyByteArrayToByteArray(temp_svtxt, buf_svZPAR, temp_svtxt.Length, ind_svZPAR);
+                    ind_svSZPR = s_utils.copyByteArrayToByteArray(temp_svtxt_len, buf_svSZPR, Constants.INT_32_LENGTH, ind_svSZPR);
+                    ind_svSZPR = s_utils.copyByteArrayToByteArray(temp_svtxt_adr, buf_svSZPR, Constants.INT_32_LENGTH, ind_svSZPR);
                     #endregion
                 }
             }
@@ -825,24 +823,24 @@ namespace SData
             #region записываем все значения параметров (тупо, единым большим куском байт по всем элементам) - par
             vsegmCS.VBaz.bbb_zapbzb(bazb, "STPAR", 1, ind_STPAR, buf_STPAR);
                 buf_STPAR = new byte[0];
-            Message("-Записали STPAR (" + ind_STPAR + " байт, " + ind_STPAR / 8 + " элементов)", 85);
+            Message("-Записали STPAR (" + ind_STPAR + " байт, " + ind_STPAR / Constants.ST_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "tipPAR", 1, ind_tipPAR, buf_tipPAR);
                 buf_tipPAR = new byte[0];
-            Message("-Записали tipPAR (" + ind_tipPAR + " байт, " + ind_tipPAR / 4 + " элементов)", 85);
+            Message("-Записали tipPAR (" + ind_tipPAR + " байт, " + ind_tipPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "WWPAR", 1, ind_WWPAR, buf_WWPAR);
                 buf_WWPAR = new byte[0];
-            Message("-Записали WWPAR (" + ind_WWPAR + " байт, " + ind_WWPAR / 4 + " элементов)", 85);
+            Message("-Записали WWPAR (" + ind_WWPAR + " байт, " + ind_WWPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "PAR", 1, ind_PAR, buf_PAR);
                 buf_PAR = new byte[0];
-            Message("-Записали PAR (" + ind_PAR + " байт, " + ind_PAR / 4 + " элементов)", 85);
+            Message("-Записали PAR (" + ind_PAR + " байт, " + ind_PAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "SAVPAR", 1, ind_SAVPAR, buf_SAVPAR);
                 buf_SAVPAR = new byte[0];
-            Message("-Записали SAVPAR (" + ind_SAVPAR + " байт, " + ind_SAVPAR / 4 + " элементов)", 85);
+            Message("-Записали SAVPAR (" + ind_SAVPAR + " байт, " + ind_SAVPAR / Constants.INT_32_LENGTH + " элементов)", 85);
 
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "ZPAR", 1, ind_ZPAR, buf_ZPAR);
@@ -851,7 +849,7 @@ namespace SData
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "STZPAR", 1, ind_STZPAR, buf_STZPAR);
                 buf_STZPAR = new byte[0];
-            Message("-Записали STZPAR (" + ind_STZPAR + " байт, " + ind_STZPAR / 8 + " элементов)", 85);
+            Message("-Записали STZPAR (" + ind_STZPAR + " байт, " + ind_STZPAR / Constants.ST_LENGTH + " элементов)", 85);
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "svZPAR", 1, ind_svZPAR, buf_svZPAR);
                 buf_svZPAR = new byte[0];
@@ -859,7 +857,7 @@ namespace SData
 
             vsegmCS.VBaz.bbb_zapbzb(bazb, "svSZPR", 1, ind_svSZPR, buf_svSZPR);
                 buf_svSZPR = new byte[0];
-            Message("-Записали svSZPR (" + ind_svSZPR + " байт, " + ind_svSZPR / 8 + " элементов)", 85);
+            Message("-Записали svSZPR (" + ind_svSZPR + " байт, " + ind_svSZPR / Constants.ST_LENGTH + " элементов)", 85);
             #endregion
 
             vsegmCS.VBaz.baz_wykbz(bazb);
@@ -872,26 +870,26 @@ namespace SData
         #region выгрузка всех значений параметров для стат. информации
         public string statGet()
         {
-            string Headers = "";
-            Headers += "---spm_parameters_iden (total=" + spm_parameters_iden.Count + ")" + Environment.NewLine;
-            Headers += "i\tname\ttype\tcontrol\tcomment" + Environment.NewLine;
+            string stat = "";
+            stat += "---spm_parameters_iden (total=" + spm_parameters_iden.Count + ")" + Environment.NewLine;
+            stat += "i\tname\ttype\tcontrol\tcomment" + Environment.NewLine;
             for (int i = 0; i < spm_parameters_iden.Count; i++)
             {
-                Headers += i + "\t" + spm_parameters_iden[i].name + "\t" + spm_parameters_iden[i].type + "\t" + spm_parameters_iden[i].control.ToString() + "\t" + spm_parameters_iden[i].comment + "\t" + Environment.NewLine;
+                stat += i + "\t" + spm_parameters_iden[i].name + "\t" + spm_parameters_iden[i].type + "\t" + spm_parameters_iden[i].control.ToString() + "\t" + spm_parameters_iden[i].comment + "\t" + Environment.NewLine;
             }
-            Headers += Environment.NewLine;
+            stat += Environment.NewLine;
 
-            Headers += "---spm_parameters_values (total=" + spm_parameters_values.Count + ")" + Environment.NewLine;
-            Headers += "i\tid_par_iden\tid_wwpar\ttype\tvalue_f\tvalue_f_sav\tvalue_t\tvalue_t_sav" + Environment.NewLine;
+            stat += "---spm_parameters_values (total=" + spm_parameters_values.Count + ")" + Environment.NewLine;
+            stat += "i\tid_par_iden\tid_wwpar\ttype\tvalue_f\tvalue_f_sav\tvalue_t\tvalue_t_sav" + Environment.NewLine;
 
 
             for (int i = 0; i < spm_parameters_values.Count; i++)
             {
-                Headers += i + "\t" + spm_parameters_values[i].id_par_iden + "\t" + spm_parameters_values[i].id_wwpar + "\t" + spm_parameters_values[i].type + "\t" + spm_parameters_values[i].value_f + "\t" + spm_parameters_values[i].value_f_sav + "\t" + spm_parameters_values[i].value_t + "\t" + spm_parameters_values[i].value_t_sav + "\t" + Environment.NewLine;
+                stat += i + "\t" + spm_parameters_values[i].id_par_iden + "\t" + spm_parameters_values[i].id_wwpar + "\t" + spm_parameters_values[i].type + "\t" + spm_parameters_values[i].value_f + "\t" + spm_parameters_values[i].value_f_sav + "\t" + spm_parameters_values[i].value_t + "\t" + spm_parameters_values[i].value_t_sav + "\t" + Environment.NewLine;
             }
-            Headers += Environment.NewLine;
+            stat += Environment.NewLine;
 
-            return Headers;
+            return stat;
         }
         #endregion
     }
