@@ -796,11 +796,11 @@ namespace SData
         {
             int ElemId = 0;
 
-            List<List<int>> PARametr_to_ElEM = GetST_exemplar_elem_id_TO_par_values();
+            List<List<int>> exemplar_TO_par_values = GetST_exemplar_elem_id_TO_par_values();
 
-            for (int i = 0; i < PARametr_to_ElEM.Count; i++)
+            for (int i = 0; i < exemplar_TO_par_values.Count; i++)
             {
-                if (PARametr_to_ElEM[i].Contains(ParId))
+                if (exemplar_TO_par_values[i].Contains(ParId))
                 {
                     ElemId = i;
                     break;
@@ -954,10 +954,10 @@ namespace SData
 			catch (Exception) { Message("- !!! Ошибка чтения kolAN !!!", 10); }
 			//STNAM ==================================================================================
 			int razdelitemsize_h = s_utils.getRazdelItemSize("STNAM", baza);
-			int razdeldizescount_h = s_utils.getRazdelItemsCount("STNAM", baza) * razdelitemsize_h;
+			int razdelbytescount_h = s_utils.getRazdelItemsCount("STNAM", baza) * razdelitemsize_h;
 			List<s_utils.ST> byST = new List<s_utils.ST>();
-			byST.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STNAM", 1, razdeldizescount_h, baza)));
-			Message("-Считали STNAM (" + razdeldizescount_h + " байт, " + razdeldizescount_h / razdelitemsize_h + " элементов)", 85);
+			byST.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STNAM", 1, razdelbytescount_h, baza)));
+			Message("-Считали STNAM (" + razdelbytescount_h + " байт, " + razdelbytescount_h / razdelitemsize_h + " элементов)", 85);
 			//NAME ==================================================================================
 			razdelitemscount = s_utils.getRazdelItemsCount("NAME", baza);
 			List<string> names = new List<string>();
@@ -970,100 +970,100 @@ namespace SData
 			Message("-Считали NAME (" + razdelitemscount + " байт, " + razdelitemscount + " элементов)", 85);
 			//NRAN ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("NRAN", baza);
-			int razdeldizescount = s_utils.getRazdelItemsCount("NRAN", baza) * razdelitemsize;
+			int razdelbytescount = s_utils.getRazdelItemsCount("NRAN", baza) * razdelitemsize;
 			List<int> nrans = new List<int>();
 			nrans.Add(0);
 			nrans.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("NRAN", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("NRAN", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали NRAN (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали NRAN (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//ADAN ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("ADAN", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("ADAN", baza) * razdelitemsize;
+			razdelbytescount = s_utils.getRazdelItemsCount("ADAN", baza) * razdelitemsize;
 			List<int> ADANS = new List<int>();
 			ADANS.Add(0);
 			ADANS.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("ADAN", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("ADAN", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали ADAN (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали ADAN (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//SLED ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("SLED", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("SLED", baza) * razdelitemsize;
-			List<int> slesdsds = new List<int>();
-			slesdsds.Add(0);
-			slesdsds.AddRange(
+			razdelbytescount = s_utils.getRazdelItemsCount("SLED", baza) * razdelitemsize;
+			List<int> sleds = new List<int>();
+			sleds.Add(0);
+			sleds.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("SLED", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("SLED", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали SLED (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали SLED (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//PRED ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("PRED", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("PRED", baza) * razdelitemsize;
-			List<int> predsdsds = new List<int>();
-			predsdsds.Add(0);
-			predsdsds.AddRange(
+			razdelbytescount = s_utils.getRazdelItemsCount("PRED", baza) * razdelitemsize;
+			List<int> preds = new List<int>();
+			preds.Add(0);
+			preds.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("PRED", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("PRED", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали PRED (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали PRED (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//SPSLED ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("SPSLED", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("SPSLED", baza) * razdelitemsize;
-			List<int> specslesdsds = new List<int>();
-			specslesdsds.Add(0);
-			specslesdsds.AddRange(
+			razdelbytescount = s_utils.getRazdelItemsCount("SPSLED", baza) * razdelitemsize;
+			List<int> spsleds = new List<int>();
+			spsleds.Add(0);
+			spsleds.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("SPSLED", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("SPSLED", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали SPSLED (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали SPSLED (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//SPPRED ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("SPPRED", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("SPPRED", baza) * razdelitemsize;
-			List<int> specpredsds = new List<int>();
-			specpredsds.Add(0);
-			specpredsds.AddRange(
+			razdelbytescount = s_utils.getRazdelItemsCount("SPPRED", baza) * razdelitemsize;
+			List<int> sppreds = new List<int>();
+			sppreds.Add(0);
+			sppreds.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("SPPRED", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("SPPRED", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали SPPRED (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали SPPRED (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//RESH ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("RESH", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("RESH", baza) * razdelitemsize;
+			razdelbytescount = s_utils.getRazdelItemsCount("RESH", baza) * razdelitemsize;
 			List<int> reshes = new List<int>();
 			reshes.Add(0);
 			reshes.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("RESH", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("RESH", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали RESH (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали RESH (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//POSLED ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("POSLED", baza);
-			razdeldizescount = s_utils.getRazdelItemsCount("POSLED", baza) * razdelitemsize;
+			razdelbytescount = s_utils.getRazdelItemsCount("POSLED", baza) * razdelitemsize;
 			internal_POSLED = new List<int>();
 			internal_POSLED.Add(0);
 			internal_POSLED.AddRange(
 					s_utils.getIntFromBinary
 					(
-						s_utils.getBytesFromSPBRazdel("POSLED", 1, razdeldizescount, baza)
+						s_utils.getBytesFromSPBRazdel("POSLED", 1, razdelbytescount, baza)
 					)
 					);
-			Message("-Считали POSLED (" + razdeldizescount + " байт, " + razdeldizescount / razdelitemsize + " элементов)", 85);
+			Message("-Считали POSLED (" + razdelbytescount + " байт, " + razdelbytescount / razdelitemsize + " элементов)", 85);
 			//TIP ==================================================================================
 			razdelitemsize = s_utils.getRazdelItemSize("TIP", baza);
 			razdelitemscount = s_utils.getRazdelItemsCount("TIP", baza);
@@ -1093,7 +1093,7 @@ namespace SData
 
 			System.GC.Collect();
 
-			var razdelAnalitics = new Dictionary<int, int>();
+			var nran_to_analog_id = new Dictionary<int, int>();
 
 			//заполняем список аналогов id_analog->ST_id_to_spec
 			//<-id_analog->id_first_examplar->first_exemplar.nran
@@ -1101,9 +1101,9 @@ namespace SData
 			{
 				if (!spm_objects_common.ContainsKey(specs[s]))
 				{
-					int identifical = spm_objects_common.Count;
+					int analog_id = spm_objects_common.Count;
 					//заносим, совпадающих аналогов, соотв id_analog->id_exemplar
-					var TheObj = new c_Object_common(identifical, specs[s]);
+					var TheObj = new c_Object_common(analog_id, specs[s]);
 					TheObj.id_of_first_examplar = ADANS[s];
 					if (s < kols.Count)
 						TheObj.kolAN = kols[s];
@@ -1114,12 +1114,12 @@ namespace SData
 					ST_analog_elem_id_TO_par_idens.Add(new List<int>());
 					ST_analog_elem_id_TO_formula_ids.Add(new List<int>());
 					last_nran_id++;
-					razdelAnalitics.Add(s, TheObj.id);
+					nran_to_analog_id.Add(s, TheObj.id);
 				}
 				else
 				{
 					Message("Элемент с кодом " + specs[s] + " уже был обработан, существует ошибка целостности базы!", 3);
-					razdelAnalitics.Add(s, spm_objects_common[specs[s]].id);
+					nran_to_analog_id.Add(s, spm_objects_common[specs[s]].id);
 
 					errorOnLoadingSpec = true;
 				}
@@ -1130,15 +1130,15 @@ namespace SData
 			{
 				int elem_id_analog = nrans[e];
 				//тут костыль, или это признак того, что обработка ошибки шла успешно
-				if (razdelAnalitics.ContainsKey(nrans[e]))
-					elem_id_analog = razdelAnalitics[nrans[e]];
+				if (nran_to_analog_id.ContainsKey(nrans[e]))
+					elem_id_analog = nran_to_analog_id[nrans[e]];
 
-				c_TreeStructObject TheObj = new c_TreeStructObject(elem_id_analog, predsdsds[e], names[e]);
+				c_TreeStructObject TheObj = new c_TreeStructObject(elem_id_analog, preds[e], names[e]);
 				TheObj.metka = metkas[e];
 				TheObj.resh = reshes[e];
-				TheObj.sled = slesdsds[e];
-				TheObj.sppred = specpredsds[e];
-				TheObj.spsled = specslesdsds[e];
+				TheObj.sled = sleds[e];
+				TheObj.sppred = sppreds[e];
+				TheObj.spsled = spsleds[e];
 				TheObj.telo = telos[e];
 				TheObj.type = types[e];
 
@@ -1162,10 +1162,10 @@ namespace SData
 			byST = new List<s_utils.ST>(); byST.TrimExcess();
 			telos = new List<char>(); telos.TrimExcess();
 			types = new List<char>(); types.TrimExcess();
-			predsdsds = new List<int>(); predsdsds.TrimExcess();
-			slesdsds = new List<int>(); slesdsds.TrimExcess();
-			specpredsds = new List<int>(); specpredsds.TrimExcess();
-			specslesdsds = new List<int>(); specslesdsds.TrimExcess();
+			preds = new List<int>(); preds.TrimExcess();
+			sleds = new List<int>(); sleds.TrimExcess();
+			sppreds = new List<int>(); sppreds.TrimExcess();
+			spsleds = new List<int>(); spsleds.TrimExcess();
 
 			System.GC.Collect();
 
@@ -1175,99 +1175,98 @@ namespace SData
 		public void saveElemToSPB(string filename)
 		{
 			Message("Начало метода записи разделов с данными по элементам", 81);
-			vsegmCS.TSegmBase tpfbz = null;
-			vsegmCS.VBaz.baz_wklbz(ref tpfbz, 4, filename);
+			vsegmCS.TSegmBase baza = null;
+			vsegmCS.VBaz.baz_wklbz(ref baza, 4, filename);
 
 			//вспомогательные элементы
-			int ADANsize = s_utils.getRazdelItemSize("ADAN", tpfbz);
-			int SPECsizetemscount = s_utils.getRazdelItemSize("SPEC", tpfbz);
-			int KOLANitemscount = s_utils.getRazdelItemSize("kolAN", tpfbz);
-			int NOMSTMitemscount = s_utils.getRazdelItemSize("NOMSTM", tpfbz);
-			int KWELitemscount = s_utils.getRazdelItemSize("KWEL", tpfbz);
+			int ADANsize = s_utils.getRazdelItemSize("ADAN", baza);
+			int SPECsize = s_utils.getRazdelItemSize("SPEC", baza);
+			int KOLANsize = s_utils.getRazdelItemSize("kolAN", baza);
+			int NOMSTMsize = s_utils.getRazdelItemSize("NOMSTM", baza);
+			int KWELsize = s_utils.getRazdelItemSize("KWEL", baza);
 
-			int redizescount = (spm_objects_common.Count - 1) * ADANsize;
-			var ADANgs = new byte[redizescount];
-			int redizescount_total = 0;
+			var ADAN_bytes = new byte[(spm_objects_common.Count - 1) * ADANsize];
+			int ADAN_position = 0;
 
-			var SPECgs = new byte[(spm_objects_common.Count - 1) * SPECsizetemscount];
-			int currentpositio_n2 = 0;
+			var SPEC_bytes = new byte[(spm_objects_common.Count - 1) * SPECsize];
+			int SPEC_position = 0;
 
-			var KOLgs = new byte[(spm_objects_common.Count - 1) * KOLANitemscount];
-			int currentposiitoonnn = 0;
+			var KOLAN_bytes = new byte[(spm_objects_common.Count - 1) * KOLANsize];
+			int KOLAN_position = 0;
 
-			var NOMSgs = new byte[(spm_objects_common.Count - 1) * NOMSTMitemscount];
-			int currentpositon3 = 0;
+			var NOMSTM_bytes = new byte[(spm_objects_common.Count - 1) * NOMSTMsize];
+			int NOMSTM_position = 0;
 
-			var KWELSs = new byte[(spm_objects_common.Count - 1) * KWELitemscount];
-			int currentpsoittons = 0;
+			var KWEL_bytes = new byte[(spm_objects_common.Count - 1) * KWELsize];
+			int KWEL_position = 0;
 
 			for (int i = 1; i < spm_objects_common.Count; i++)
 			{
 				int adan_id = spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar;
 				i_Element TheElem = GetElem(adan_id);
 				// ADAN ======================================================================
-				var tempgg = System.BitConverter.GetBytes(adan_id);
-				redizescount_total = s_utils.copyByteArrayToByteArray(tempgg, ADANgs, ADANsize, redizescount_total);
+				var ADAN_bytestemp = System.BitConverter.GetBytes(adan_id);
+				ADAN_position = s_utils.copyByteArrayToByteArray(ADAN_bytestemp, ADAN_bytes, ADANsize, ADAN_position);
 				// SPEC ======================================================================
-				var tempbyStowk = System.Text.Encoding.GetEncoding(1251).GetBytes(s_utils.fillStringWithSpaces(spm_objects_common[ST_id_to_spec[i]].spec, SPECsizetemscount));
-				currentpositio_n2 = s_utils.copyByteArrayToByteArray(tempbyStowk, SPECgs, tempbyStowk.Length, currentpositio_n2);
+				var SPEC_bytestemp = System.Text.Encoding.GetEncoding(1251).GetBytes(s_utils.fillStringWithSpaces(spm_objects_common[ST_id_to_spec[i]].spec, SPECsize));
+				SPEC_position = s_utils.copyByteArrayToByteArray(SPEC_bytestemp, SPEC_bytes, SPEC_bytestemp.Length, SPEC_position);
 				// KOLAN =====================================================================
-				var tempKol = System.BitConverter.GetBytes(spm_objects_common[ST_id_to_spec[i]].kolAN);
-				currentposiitoonnn = s_utils.copyByteArrayToByteArray(tempKol, KOLgs, KOLANitemscount, currentposiitoonnn);
+				var KOLAN_bytestemp = System.BitConverter.GetBytes(spm_objects_common[ST_id_to_spec[i]].kolAN);
+				KOLAN_position = s_utils.copyByteArrayToByteArray(KOLAN_bytestemp, KOLAN_bytes, KOLANsize, KOLAN_position);
 				// NOMSTM ====================================================================
-				var tempBytes = System.BitConverter.GetBytes(spm_objects_common[ST_id_to_spec[i]].nomstm);
-				currentpositon3 = s_utils.copyByteArrayToByteArray(tempBytes, NOMSgs, NOMSTMitemscount, currentpositon3);
+				var NOMSTM_bytestemp = System.BitConverter.GetBytes(spm_objects_common[ST_id_to_spec[i]].nomstm);
+				NOMSTM_position = s_utils.copyByteArrayToByteArray(NOMSTM_bytestemp, NOMSTM_bytes, NOMSTMsize, NOMSTM_position);
 				// KWEL ======================================================================
-				var tempbO = System.BitConverter.GetBytes(TheElem.AchildID.Count);
-				currentpsoittons = s_utils.copyByteArrayToByteArray(tempbO, KWELSs, KWELitemscount, currentpsoittons);
+				var KWEL_bytestemp = System.BitConverter.GetBytes(TheElem.AchildID.Count);
+				KWEL_position = s_utils.copyByteArrayToByteArray(KWEL_bytestemp, KWEL_bytes, KWELsize, KWEL_position);
 
 			}
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "ADAN", 1, redizescount_total, ADANgs);
-			ADANgs = new byte[0]; //костыль - освобождает память
-			Message("-Записали ADAN (" + redizescount_total + " байт, " + redizescount_total / ADANsize + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "SPEC", 1, currentpositio_n2, SPECgs);
-			SPECgs = new byte[0]; //костыль - освобождает память
-			Message("-Записали SPEC (" + currentpositio_n2 + " байт, " + currentpositio_n2 / SPECsizetemscount + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "NOMSTM", 1, currentpositon3, NOMSgs);
-			NOMSgs = new byte[0]; //костыль - освобождает память
-			Message("-Записали NOMSTM (" + currentpositon3 + " байт, " + currentpositon3 / NOMSTMitemscount + " элементов)", 85);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "ADAN", 1, ADAN_position, ADAN_bytes);
+			ADAN_bytes = new byte[0]; //костыль - освобождает память
+			Message("-Записали ADAN (" + ADAN_position + " байт, " + ADAN_position / ADANsize + " элементов)", 85);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "SPEC", 1, SPEC_position, SPEC_bytes);
+			SPEC_bytes = new byte[0]; //костыль - освобождает память
+			Message("-Записали SPEC (" + SPEC_position + " байт, " + SPEC_position / SPECsize + " элементов)", 85);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "NOMSTM", 1, NOMSTM_position, NOMSTM_bytes);
+			NOMSTM_bytes = new byte[0]; //костыль - освобождает память
+			Message("-Записали NOMSTM (" + NOMSTM_position + " байт, " + NOMSTM_position / NOMSTMsize + " элементов)", 85);
 			try
 			{
-				vsegmCS.VBaz.bbb_zapbzb(tpfbz, "kolAN", 1, currentposiitoonnn, KOLgs);
-				KOLgs = new byte[0]; //костыль - освобождает память
-				Message("-Записали kolAN (" + currentposiitoonnn + " байт, " + currentposiitoonnn / KOLANitemscount + " элементов)", 85);
+				vsegmCS.VBaz.bbb_zapbzb(baza, "kolAN", 1, KOLAN_position, KOLAN_bytes);
+				KOLAN_bytes = new byte[0]; //костыль - освобождает память
+				Message("-Записали kolAN (" + KOLAN_position + " байт, " + KOLAN_position / KOLANsize + " элементов)", 85);
 			}
 			catch (Exception) { Message("- !!! Ошибка записи kolAN !!!", 10); }
 
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "KWEL", 1, currentpsoittons, KWELSs);
-			KWELSs = new byte[0]; //костыль - освобождает память
-			Message("-Записали KWEL (" + currentpsoittons + " байт, " + currentpsoittons / KWELitemscount + " элементов)", 85);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "KWEL", 1, KWEL_position, KWEL_bytes);
+			KWEL_bytes = new byte[0]; //костыль - освобождает память
+			Message("-Записали KWEL (" + KWEL_position + " байт, " + KWEL_position / KWELsize + " элементов)", 85);
 
 			// ispAN ====================================================================================
-			int ispanitemscount = s_utils.getRazdelItemSize("ispAN", tpfbz);
-			var hpas = new List<int>();
-			hpas.AddRange(CountIspAN(GetListNRAN()));
-			var countsdsds = new byte[hpas.Count * ispanitemscount];
-			int positon223 = 0;
-			for (int i_ = 0; i_ < hpas.Count; i_++)
+			int ispANsize = s_utils.getRazdelItemSize("ispAN", baza);
+			var ispAN_counts = new List<int>();
+			ispAN_counts.AddRange(CountIspAN(GetListNRAN()));
+			var ispAN_bytes = new byte[ispAN_counts.Count * ispANsize];
+			int ispAN_position = 0;
+			for (int i_ = 0; i_ < ispAN_counts.Count; i_++)
 			{
-				var temp = System.BitConverter.GetBytes(hpas[i_]);
-				positon223 = s_utils.copyByteArrayToByteArray(temp, countsdsds, ispanitemscount, positon223);
+				var temp = System.BitConverter.GetBytes(ispAN_counts[i_]);
+				ispAN_position = s_utils.copyByteArrayToByteArray(temp, ispAN_bytes, ispANsize, ispAN_position);
 			}
-			hpas.Clear();	hpas.TrimExcess();
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "ispAN", 1, positon223, countsdsds);	countsdsds = new byte[0];	//костыль - освобождает память
-			Message("-Записали ispAN (" + positon223 + " байт, " + positon223 / ispanitemscount + " элементов)", 85);
+			ispAN_counts.Clear();	ispAN_counts.TrimExcess();
+			vsegmCS.VBaz.bbb_zapbzb(baza, "ispAN", 1, ispAN_position, ispAN_bytes);	ispAN_bytes = new byte[0];	//костыль - освобождает память
+			Message("-Записали ispAN (" + ispAN_position + " байт, " + ispAN_position / ispANsize + " элементов)", 85);
 
 			System.GC.Collect();
 			// остальные .bz
 
 			//получим информацию о том, где находятся ссылки
-			int NRAN_size = s_utils.getRazdelItemSize("NRAN", tpfbz);
-			int METEL_size = s_utils.getRazdelItemSize("METEL", tpfbz);
-			int SLED_size = s_utils.getRazdelItemSize("SLED", tpfbz);
-			int PRED_size = s_utils.getRazdelItemSize("PRED", tpfbz);
-			int SPSLED_size = s_utils.getRazdelItemSize("SPSLED", tpfbz);
-			int SPPRED_size = s_utils.getRazdelItemSize("SPPRED", tpfbz);
+			int NRAN_size = s_utils.getRazdelItemSize("NRAN", baza);
+			int METEL_size = s_utils.getRazdelItemSize("METEL", baza);
+			int SLED_size = s_utils.getRazdelItemSize("SLED", baza);
+			int PRED_size = s_utils.getRazdelItemSize("PRED", baza);
+			int SPSLED_size = s_utils.getRazdelItemSize("SPSLED", baza);
+			int SPPRED_size = s_utils.getRazdelItemSize("SPPRED", baza);
 
 			byte[] NRAN_bytes = new byte[GetElemCount() * NRAN_size];
 			int NRAN_position = 0;
@@ -1282,19 +1281,19 @@ namespace SData
 			byte[] SPPRED_bytes = new byte[GetElemCount() * SPPRED_size];
 			int SPPRED_position = 0;
 
-			List<string> telernames = new List<string>();
+			List<string> elem_names = new List<string>();
 			for (int i = 1; i < GetElemCount(); i++)
-			{ telernames.Add(GetElem(i).name); }
-			byte[] NAME_bytes_without_size = new byte[s_utils.countLettersInListOfString(telernames)];
+			{ elem_names.Add(GetElem(i).name); }
+			byte[] NAME_bytes_without_size = new byte[s_utils.countLettersInListOfString(elem_names)];
 			int NAME_position_without_size = 0;
-			telernames.Clear();	telernames.TrimExcess();
-			int STNAM_size = s_utils.getRazdelItemSize("STNAM", tpfbz);
+			elem_names.Clear();	elem_names.TrimExcess();
+			int STNAM_size = s_utils.getRazdelItemSize("STNAM", baza);
 			byte[] STNAM_bytes = new byte[GetElemCount() * STNAM_size];
 			int STNAM_position = 0;
 
-			int TIP_size = s_utils.getRazdelItemSize("TIP", tpfbz);
-			int TELO_size = s_utils.getRazdelItemSize("TELO", tpfbz);
-			int RESH_size = s_utils.getRazdelItemSize("RESH", tpfbz);
+			int TIP_size = s_utils.getRazdelItemSize("TIP", baza);
+			int TELO_size = s_utils.getRazdelItemSize("TELO", baza);
+			int RESH_size = s_utils.getRazdelItemSize("RESH", baza);
 			byte[] TIP_bytes = new byte[GetElemCount() * TIP_size];
 			int TIP_position = 0;
 			byte[] TELO_bytes = new byte[GetElemCount() * TELO_size];
@@ -1305,95 +1304,95 @@ namespace SData
 			int STNAM_globalStringCounter = 1;
 			for (int elem = 1; elem < this.GetElemCount(); elem++)
 			{
-				i_Element npc_elem = GetElem(elem);
+				i_Element TheElem = GetElem(elem);
 				// NRAN ======================================================================
-				var NRAN_bytestemp = System.BitConverter.GetBytes(npc_elem.id_analog);
+				var NRAN_bytestemp = System.BitConverter.GetBytes(TheElem.id_analog);
 				NRAN_position = s_utils.copyByteArrayToByteArray(NRAN_bytestemp, NRAN_bytes, NRAN_size, NRAN_position);
 				// METEL =====================================================================
-				var METEL_bytesnamestemp = System.Text.Encoding.GetEncoding(1251).GetBytes(s_utils.fillStringWithSpaces(npc_elem.metka, METEL_size));
-				METEL_position = s_utils.copyByteArrayToByteArray(METEL_bytesnamestemp, METEL_bytes, METEL_bytesnamestemp.Length, METEL_position);
+				var METEL_bytestemp = System.Text.Encoding.GetEncoding(1251).GetBytes(s_utils.fillStringWithSpaces(TheElem.metka, METEL_size));
+				METEL_position = s_utils.copyByteArrayToByteArray(METEL_bytestemp, METEL_bytes, METEL_bytestemp.Length, METEL_position);
 				// SLED ======================================================================
-				var SLED_bytessledsectiontemp = System.BitConverter.GetBytes(npc_elem.sled);
-				SLED_position = s_utils.copyByteArrayToByteArray(SLED_bytessledsectiontemp, SLED_bytes, SLED_size, SLED_position);
+				var SLED_bytestemp = System.BitConverter.GetBytes(TheElem.sled);
+				SLED_position = s_utils.copyByteArrayToByteArray(SLED_bytestemp, SLED_bytes, SLED_size, SLED_position);
 				// PRED ======================================================================
-				var PRED_bytessledsectiontemp = System.BitConverter.GetBytes(npc_elem.pred);
-				PRED_position = s_utils.copyByteArrayToByteArray(PRED_bytessledsectiontemp, PRED_bytes, PRED_size, PRED_position);
+				var PRED_bytestemp = System.BitConverter.GetBytes(TheElem.pred);
+				PRED_position = s_utils.copyByteArrayToByteArray(PRED_bytestemp, PRED_bytes, PRED_size, PRED_position);
 				// SPSLED ====================================================================
-				var SPSLED_bytessledsectiontemp = System.BitConverter.GetBytes(npc_elem.spsled);
-				SPSLED_position = s_utils.copyByteArrayToByteArray(SPSLED_bytessledsectiontemp, SPSLED_bytes, SPSLED_size, SPSLED_position);
+				var SPSLED_bytestemp = System.BitConverter.GetBytes(TheElem.spsled);
+				SPSLED_position = s_utils.copyByteArrayToByteArray(SPSLED_bytestemp, SPSLED_bytes, SPSLED_size, SPSLED_position);
 				// SPPRED ====================================================================
-				var SPPRED_bytessledsectiontemp = System.BitConverter.GetBytes(npc_elem.sppred);
-				SPPRED_position = s_utils.copyByteArrayToByteArray(SPPRED_bytessledsectiontemp, SPPRED_bytes, SPPRED_size, SPPRED_position);
+				var SPPRED_bytestemp = System.BitConverter.GetBytes(TheElem.sppred);
+				SPPRED_position = s_utils.copyByteArrayToByteArray(SPPRED_bytestemp, SPPRED_bytes, SPPRED_size, SPPRED_position);
 				// NAME ======================================================================
-				var NAME_bytes_without_size_simple = System.Text.Encoding.GetEncoding(1251).GetBytes(npc_elem.name);
-				var NAME_bytes_without_size_length = System.BitConverter.GetBytes(npc_elem.name.Length);
+				var NAME_bytes_without_size_simple = System.Text.Encoding.GetEncoding(1251).GetBytes(TheElem.name);
+				var NAME_bytes_without_size_length = System.BitConverter.GetBytes(TheElem.name.Length);
 				var NAME_bytes_without_size_position = System.BitConverter.GetBytes(STNAM_globalStringCounter);
-				STNAM_globalStringCounter = STNAM_globalStringCounter + npc_elem.name.Length;
+				STNAM_globalStringCounter = STNAM_globalStringCounter + TheElem.name.Length;
 
 				NAME_position_without_size = s_utils.copyByteArrayToByteArray(NAME_bytes_without_size_simple, NAME_bytes_without_size, NAME_bytes_without_size_simple.Length, NAME_position_without_size);
 				STNAM_position = s_utils.copyByteArrayToByteArray(NAME_bytes_without_size_length, STNAM_bytes, 4, STNAM_position);
 				STNAM_position = s_utils.copyByteArrayToByteArray(NAME_bytes_without_size_position, STNAM_bytes, 4, STNAM_position);
 				// TIP =======================================================================
-				var TIP_bytesstemp = System.Text.Encoding.GetEncoding(1251).GetBytes(npc_elem.type.ToString() ?? "");
-				TIP_position = s_utils.copyByteArrayToByteArray(TIP_bytesstemp, TIP_bytes, TIP_size, TIP_position);
+				var TIP_bytestemp = System.Text.Encoding.GetEncoding(1251).GetBytes(TheElem.type.ToString());
+				TIP_position = s_utils.copyByteArrayToByteArray(TIP_bytestemp, TIP_bytes, TIP_size, TIP_position);
 				// TELO ======================================================================
-				var TELO_bytesstemp = System.Text.Encoding.GetEncoding(1251).GetBytes(npc_elem.telo.ToString());
-				TELO_position = s_utils.copyByteArrayToByteArray(TELO_bytesstemp, TELO_bytes, TELO_size, TELO_position);
+				var TELO_bytestemp = System.Text.Encoding.GetEncoding(1251).GetBytes(TheElem.telo.ToString());
+				TELO_position = s_utils.copyByteArrayToByteArray(TELO_bytestemp, TELO_bytes, TELO_size, TELO_position);
 				// RESH ======================================================================
-				var RESH_bytestemp = System.BitConverter.GetBytes(npc_elem.resh);
+				var RESH_bytestemp = System.BitConverter.GetBytes(TheElem.resh);
 				RESH_position = s_utils.copyByteArrayToByteArray(RESH_bytestemp, RESH_bytes, RESH_size, RESH_position);
 			}
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "NRAN", 1, NRAN_position, NRAN_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "NRAN", 1, NRAN_position, NRAN_bytes);
 			NRAN_bytes = new byte[0];
 			Message("-Записали NRAN (" + NRAN_position + " байт, " + NRAN_position / NRAN_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "METEL", 1, METEL_position, METEL_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "METEL", 1, METEL_position, METEL_bytes);
 			METEL_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали METEL (" + METEL_position + " байт, " + METEL_position / METEL_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "SLED", 1, SLED_position, SLED_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "SLED", 1, SLED_position, SLED_bytes);
 			SLED_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали SLED (" + SLED_position + " байт, " + SLED_position / SLED_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "PRED", 1, PRED_position, PRED_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "PRED", 1, PRED_position, PRED_bytes);
 			PRED_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали PRED (" + PRED_position + " байт, " + PRED_position / PRED_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "SPSLED", 1, SPSLED_position, SPSLED_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "SPSLED", 1, SPSLED_position, SPSLED_bytes);
 			SPSLED_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали SPSLED (" + SPSLED_position + " байт, " + SPSLED_position / SPSLED_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "SPPRED", 1, SPPRED_position, SPPRED_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "SPPRED", 1, SPPRED_position, SPPRED_bytes);
 			SPPRED_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали SPPRED (" + SPPRED_position + " байт, " + SPPRED_position / SPPRED_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "NAME", 1, NAME_position_without_size, NAME_bytes_without_size);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "NAME", 1, NAME_position_without_size, NAME_bytes_without_size);
 			NAME_bytes_without_size = new byte[0]; //костыль - освобождает память
 			Message("-Записали NAME (" + NAME_position_without_size + "" + " байт)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "STNAM", 1, STNAM_position, STNAM_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "STNAM", 1, STNAM_position, STNAM_bytes);
 			STNAM_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали STNAM (" + STNAM_position + " байт, " + STNAM_position / STNAM_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "TIP", 1, TIP_position, TIP_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "TIP", 1, TIP_position, TIP_bytes);
 			TIP_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали TIP (" + TIP_position + " байт, " + TIP_position / TIP_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "TELO", 1, TELO_position, TELO_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "TELO", 1, TELO_position, TELO_bytes);
 			TELO_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали TELO (" + TELO_position + " байт, " + TELO_position / TELO_size + " элементов)", 85);
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "RESH", 1, RESH_position, RESH_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "RESH", 1, RESH_position, RESH_bytes);
 			RESH_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали RESH (" + RESH_position + " байт, " + RESH_position / RESH_size + " элементов)", 85);
 
-			int ELRESH_size = s_utils.getRazdelItemSize("ELRESH", tpfbz);
+			int ELRESH_size = s_utils.getRazdelItemSize("ELRESH", baza);
 			byte[] ELRESH_bytes = new byte[GetElemCount() * ELRESH_size];
 			int ELRESH_position = 0;
 			for (int elem = 1; elem < this.GetElemCount(); elem++)
 			{
-				i_Element npc_elem = GetElem(elem);
-				if (npc_elem.resh > 0)
+				i_Element TheElem = GetElem(elem);
+				if (TheElem.resh > 0)
 				{
-					var ELRESH_bytessizesizestemp = System.BitConverter.GetBytes(npc_elem.resh);
-					ELRESH_position = s_utils.copyByteArrayToByteArray(ELRESH_bytessizesizestemp, ELRESH_bytes, ELRESH_size, ELRESH_position);
+					var ELRESH_bytestemp = System.BitConverter.GetBytes(TheElem.resh);
+					ELRESH_position = s_utils.copyByteArrayToByteArray(ELRESH_bytestemp, ELRESH_bytes, ELRESH_size, ELRESH_position);
 				}
 			}
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "ELRESH", 1, ELRESH_position, ELRESH_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "ELRESH", 1, ELRESH_position, ELRESH_bytes);
 			ELRESH_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали ELRESH (" + ELRESH_position + " байт, " + ELRESH_position / ELRESH_size + " элементов)", 85);
 
-			int POSLED_size = s_utils.getRazdelItemSize("POSLED", tpfbz);
+			int POSLED_size = s_utils.getRazdelItemSize("POSLED", baza);
 			byte[] POSLED_bytes = new byte[internal_POSLED.Count * POSLED_size];
 			int POSLED_position = 0;
 			for (int i = 1; i < internal_POSLED.Count; i++)
@@ -1401,11 +1400,11 @@ namespace SData
 				var POSLED_bytestemp = System.BitConverter.GetBytes(internal_POSLED[i]);
 				POSLED_position = s_utils.copyByteArrayToByteArray(POSLED_bytestemp, POSLED_bytes, POSLED_size, POSLED_position);
 			}
-			vsegmCS.VBaz.bbb_zapbzb(tpfbz, "POSLED", 1, POSLED_position, POSLED_bytes);
+			vsegmCS.VBaz.bbb_zapbzb(baza, "POSLED", 1, POSLED_position, POSLED_bytes);
 			POSLED_bytes = new byte[0]; //костыль - освобождает память
 			Message("-Записали POSLED (" + POSLED_position + " байт, " + POSLED_position / POSLED_size + " элементов)", 85);
 
-			vsegmCS.VBaz.baz_wykbz(tpfbz);  // закрываем выходную секцию
+			vsegmCS.VBaz.baz_wykbz(baza);  // закрываем выходную секцию
 			System.GC.Collect();
 
 			Message("Конец метода записи разделов с данными по элементам", 80);
