@@ -140,24 +140,19 @@ namespace SData
         {
             int grkon_id = AddOrGetGrkonID(group_name);
 
-            bool proof = true;
-            if (proof)
-            {
-                c_Kontur kon = new c_Kontur(grkon_id);
-                kon.metka = metka;
-                kon.name = name;             
-                kon.value_kontur = value;
-                kon.value_savkon = value_sav;
-                kon.value_svkntr = value_svk;
+            c_Kontur kon = new c_Kontur(grkon_id);
+            kon.metka = metka;
+            kon.name = name;             
+            kon.value_kontur = value;
+            kon.value_savkon = value_sav;
+            kon.value_svkntr = value_svk;
 
-                int konur_id = spm_konturs.Count;
-                spm_konturs.Add(kon);
-                if (eNeededSetPropertyIDToElem != null)
-                    eNeededSetPropertyIDToElem(ElemID, konur_id);
-                else
-                    Message("Нет реализации события eNeededSetPropertyIDToElem", 9);
-            }
-             
+            int kontur_id = spm_konturs.Count;
+            spm_konturs.Add(kon);
+            if (eNeededSetPropertyIDToElem != null)
+                eNeededSetPropertyIDToElem(ElemID, kontur_id);
+            else
+                Message("Нет реализации события eNeededSetPropertyIDToElem", 9);
         }
 
         public void DeleteKontur(int kontur_id)
@@ -181,21 +176,21 @@ namespace SData
             VBaz.baz_wklbz(ref bin_file, 4, filename);
 
             int kol_kon = spm_konturs.Count;
-            byte[] save_STKON = new byte[ST_exemplar_elem_id_TO_properties_ids.Count * 8];
+            byte[] save_STKON = new byte[ST_exemplar_elem_id_TO_properties_ids.Count * Constants.ST_LENGTH];
             int save_STKON_i = 0;
             byte[] save_OPKON = new byte[(kol_kon - 1) * 12];
             int save_OPKON_i = 0;
-            byte[] save_KONTUR = new byte[(kol_kon - 1) * 4];
+            byte[] save_KONTUR = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_KONTUR_i = 0;
-            byte[] save_SAVKON = new byte[(kol_kon - 1) * 4];
+            byte[] save_SAVKON = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_SAVKON_i = 0;
-            byte[] save_SVKNTR = new byte[(kol_kon - 1) * 4];
+            byte[] save_SVKNTR = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_SVKNTR_i = 0;
             byte[] save_METKON = new byte[(kol_kon - 1) * 4];
             int save_METKON_i = 0;
-            byte[] save_WWKON = new byte[(kol_kon - 1) * 4];
+            byte[] save_WWKON = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_WWKON_i = 0;
-            byte[] save_GRKON = new byte[(kol_kon - 1) * 4];
+            byte[] save_GRKON = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_GRKON_i = 0;
 
             List<string> kon_names = new List<string>();
@@ -210,9 +205,9 @@ namespace SData
                 all_names_length += kon_names[i].Length;
             byte[] save_NAMKON = new byte[all_names_length];
             int save_NAMKON_i = 0;
-            byte[] save_WNMKON = new byte[(kol_kon - 1) * 4];
+            byte[] save_WNMKON = new byte[(kol_kon - 1) * Constants.INT_32_LENGTH];
             int save_WNMKON_i = 0;
-            byte[] save_STNKON = new byte[kol_kon_names * 8];
+            byte[] save_STNKON = new byte[kol_kon_names * Constants.ST_LENGTH];
             int save_STNKON_i = 0;
 
             kon_names = new List<string>();
@@ -225,8 +220,8 @@ namespace SData
                 byte[] number_length = BitConverter.GetBytes(ST_exemplar_elem_id_TO_properties_ids[i].Count);
                 byte[] number_adress = BitConverter.GetBytes(kon_ith_i);
                 kon_ith_i = kon_ith_i + ST_exemplar_elem_id_TO_properties_ids[i].Count;
-                save_STKON_i = s_utils.copyByteArrayToByteArray(number_length, save_STKON, 4, save_STKON_i);
-                save_STKON_i = s_utils.copyByteArrayToByteArray(number_adress, save_STKON, 4, save_STKON_i);
+                save_STKON_i = s_utils.copyByteArrayToByteArray(number_length, save_STKON, Constants.INT_32_LENGTH, save_STKON_i);
+                save_STKON_i = s_utils.copyByteArrayToByteArray(number_adress, save_STKON, Constants.INT_32_LENGTH, save_STKON_i);
                 
                 for (int j = 0; j < ST_exemplar_elem_id_TO_properties_ids[i].Count; j++)
                 {
@@ -235,39 +230,39 @@ namespace SData
                     byte[] save_n_par = BitConverter.GetBytes(spm_konturs[kontur_id].opkon_n_par);
                     byte[] save_val_from = BitConverter.GetBytes(spm_konturs[kontur_id].opkon_val_from);
                     byte[] save_val_to = BitConverter.GetBytes(spm_konturs[kontur_id].opkon_val_to);
-                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_n_par, save_OPKON, 4, save_OPKON_i);
-                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_val_from, save_OPKON, 4, save_OPKON_i);
-                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_val_to, save_OPKON, 4, save_OPKON_i);
+                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_n_par, save_OPKON, Constants.INT_32_LENGTH, save_OPKON_i);
+                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_val_from, save_OPKON, Constants.INT_32_LENGTH, save_OPKON_i);
+                    save_OPKON_i = s_utils.copyByteArrayToByteArray(save_val_to, save_OPKON, Constants.INT_32_LENGTH, save_OPKON_i);
 
                     byte[] save_value_kon;
                     if (spm_konturs[kontur_id].value_kontur)
-                        save_value_kon = BitConverter.GetBytes((int)1);
+                        save_value_kon = BitConverter.GetBytes(1);
                     else
-                        save_value_kon = BitConverter.GetBytes((int)0);
-                    save_KONTUR_i = s_utils.copyByteArrayToByteArray(save_value_kon, save_KONTUR, 4, save_KONTUR_i);
+                        save_value_kon = BitConverter.GetBytes(0);
+                    save_KONTUR_i = s_utils.copyByteArrayToByteArray(save_value_kon, save_KONTUR, Constants.INT_32_LENGTH, save_KONTUR_i);
 
                     byte[] save_value_sav;
                     if (spm_konturs[kontur_id].value_savkon)
-                        save_value_sav = BitConverter.GetBytes((int)1);
+                        save_value_sav = BitConverter.GetBytes(1);
                     else
-                        save_value_sav = BitConverter.GetBytes((int)0);
-                    save_SAVKON_i = s_utils.copyByteArrayToByteArray(save_value_sav, save_SAVKON, 4, save_SAVKON_i);
+                        save_value_sav = BitConverter.GetBytes(0);
+                    save_SAVKON_i = s_utils.copyByteArrayToByteArray(save_value_sav, save_SAVKON, Constants.INT_32_LENGTH, save_SAVKON_i);
 
                     byte[] save_value_svkn;
                     if (spm_konturs[kontur_id].value_svkntr)
-                        save_value_svkn = BitConverter.GetBytes((int)1);
+                        save_value_svkn = BitConverter.GetBytes(1);
                     else
-                        save_value_svkn = BitConverter.GetBytes((int)0);
-                    save_SVKNTR_i = s_utils.copyByteArrayToByteArray(save_value_svkn, save_SVKNTR, 4, save_SVKNTR_i);
+                        save_value_svkn = BitConverter.GetBytes(0);
+                    save_SVKNTR_i = s_utils.copyByteArrayToByteArray(save_value_svkn, save_SVKNTR, Constants.INT_32_LENGTH, save_SVKNTR_i);
 
                     byte[] save_metka = System.Text.Encoding.GetEncoding(1251).GetBytes(s_utils.fillStringWithSpaces(spm_konturs[kontur_id].metka, 4));                    
                     save_METKON_i = s_utils.copyByteArrayToByteArray(save_metka, save_METKON, save_metka.Length, save_METKON_i);
 
                     byte[] save_wwkon = BitConverter.GetBytes(spm_konturs[kontur_id].wwkon);
-                    save_WWKON_i = s_utils.copyByteArrayToByteArray(save_wwkon, save_WWKON, 4, save_WWKON_i);
+                    save_WWKON_i = s_utils.copyByteArrayToByteArray(save_wwkon, save_WWKON, Constants.INT_32_LENGTH, save_WWKON_i);
 
                     byte[] save_grkon = BitConverter.GetBytes(spm_konturs[kontur_id].grkon_id);
-                    save_GRKON_i = s_utils.copyByteArrayToByteArray(save_grkon, save_GRKON, 4, save_GRKON_i);
+                    save_GRKON_i = s_utils.copyByteArrayToByteArray(save_grkon, save_GRKON, Constants.INT_32_LENGTH, save_GRKON_i);
 
                     byte[] name_adress;
                     byte[] save_name;
@@ -277,9 +272,9 @@ namespace SData
                     if (kon_names.Contains(spm_konturs[kontur_id].name)) //Нашли имя до этого
                     {
                         name_adress = BitConverter.GetBytes(kon_names.FindIndex(item => { return item == spm_konturs[kontur_id].name; }));
-                        save_name = new byte[(0)];
-                        name_lenght = new byte[(0)];
-                        save_number = new byte[(0)];
+                        save_name = new byte[0];
+                        name_lenght = new byte[0];
+                        save_number = new byte[0];
                     }
                     else
                     {
@@ -290,11 +285,11 @@ namespace SData
                         save_number = BitConverter.GetBytes(kon_ith_j);
                         kon_ith_j = kon_ith_j + spm_konturs[kontur_id].name.Length;
                     }
-                    save_WNMKON_i = s_utils.copyByteArrayToByteArray(name_adress, save_WNMKON, 4, save_WNMKON_i);
+                    save_WNMKON_i = s_utils.copyByteArrayToByteArray(name_adress, save_WNMKON, Constants.INT_32_LENGTH, save_WNMKON_i);
                     save_NAMKON_i = s_utils.copyByteArrayToByteArray(save_name, save_NAMKON, save_name.Length, save_NAMKON_i);
 
-                    save_STNKON_i = s_utils.copyByteArrayToByteArray(name_lenght, save_STNKON, 4, save_STNKON_i);
-                    save_STNKON_i = s_utils.copyByteArrayToByteArray(save_number, save_STNKON, 4, save_STNKON_i);
+                    save_STNKON_i = s_utils.copyByteArrayToByteArray(name_lenght, save_STNKON, Constants.INT_32_LENGTH, save_STNKON_i);
+                    save_STNKON_i = s_utils.copyByteArrayToByteArray(save_number, save_STNKON, Constants.INT_32_LENGTH, save_STNKON_i);
                 }
             }
             VBaz.bbb_zapbzb(bin_file, "STKON", 1, save_STKON_i, save_STKON);
@@ -334,9 +329,9 @@ namespace SData
             int all_grkon_names_length = 0;
             for (int i = 1; i < kon_grkon.Count; i++)
                 all_grkon_names_length += kon_grkon[i].Length;
-            byte[] save_GRK = new byte[(kon_GRK.Count - 1) * 8];
+            byte[] save_GRK = new byte[(kon_GRK.Count - 1) * Constants.ST_LENGTH];
             int save_GRK_i = 0;
-            byte[] save_GRKSTN = new byte[(kon_grkon.Count - 1) * 8];
+            byte[] save_GRKSTN = new byte[(kon_grkon.Count - 1) * Constants.ST_LENGTH];
             int save_GRKSTN_i = 0;
             byte[] save_GRKNAM = new byte[all_grkon_names_length];
             int save_GRKNAM_i = 0;
@@ -345,8 +340,8 @@ namespace SData
             {
                 byte[] ElemID = BitConverter.GetBytes(kon_GRK[i].ElemID);
                 byte[] NGrKon = BitConverter.GetBytes(kon_GRK[i].NGrKon);
-                save_GRK_i = s_utils.copyByteArrayToByteArray(ElemID, save_GRK, 4, save_GRK_i);
-                save_GRK_i = s_utils.copyByteArrayToByteArray(NGrKon, save_GRK, 4, save_GRK_i);
+                save_GRK_i = s_utils.copyByteArrayToByteArray(ElemID, save_GRK, Constants.INT_32_LENGTH, save_GRK_i);
+                save_GRK_i = s_utils.copyByteArrayToByteArray(NGrKon, save_GRK, Constants.INT_32_LENGTH, save_GRK_i);
             }
             int GRKNAM_i = 1;
             for (int i = 1; i < kon_grkon.Count; i++)
@@ -354,8 +349,8 @@ namespace SData
                 byte[] grkon_lenght = BitConverter.GetBytes(kon_grkon[i].Length);
                 byte[] grkon_number = BitConverter.GetBytes(GRKNAM_i);
                 GRKNAM_i = GRKNAM_i + kon_grkon[i].Length;
-                save_GRKSTN_i = s_utils.copyByteArrayToByteArray(grkon_lenght, save_GRKSTN, 4, save_GRKSTN_i);
-                save_GRKSTN_i = s_utils.copyByteArrayToByteArray(grkon_number, save_GRKSTN, 4, save_GRKSTN_i);
+                save_GRKSTN_i = s_utils.copyByteArrayToByteArray(grkon_lenght, save_GRKSTN, Constants.INT_32_LENGTH, save_GRKSTN_i);
+                save_GRKSTN_i = s_utils.copyByteArrayToByteArray(grkon_number, save_GRKSTN, Constants.INT_32_LENGTH, save_GRKSTN_i);
                 byte[] save_grkon_name = System.Text.Encoding.GetEncoding(1251).GetBytes(kon_grkon[i]);
                 save_GRKNAM_i = s_utils.copyByteArrayToByteArray(save_grkon_name, save_GRKNAM, save_grkon_name.Length, save_GRKNAM_i);
             }
@@ -381,29 +376,29 @@ namespace SData
             TSegmBase bin_file = null;
             VBaz.baz_wklbz(ref bin_file, 4, filename);
 
-            int kol_STKON = (s_utils.getRazdelItemsCount("STKON", bin_file)) * 8;
+            int kol_STKON = (s_utils.getRazdelItemsCount("STKON", bin_file)) * Constants.ST_LENGTH;
             List<s_utils.ST> ST_exemplar_elem_id_TO_properties_ids = new List<s_utils.ST>(); 
             ST_exemplar_elem_id_TO_properties_ids.Add(new s_utils.ST());
             ST_exemplar_elem_id_TO_properties_ids.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STKON", 1, kol_STKON, bin_file)));
-            Message("-Считали STKON (" + kol_STKON + " байт, " + (kol_STKON / 8) + " элементов)", 85);
+            Message("-Считали STKON (" + kol_STKON + " байт, " + (kol_STKON / Constants.ST_LENGTH) + " элементов)", 85);
 
-            int kol_KONTUR = (s_utils.getRazdelItemsCount("KONTUR", bin_file)) * 4;
+            int kol_KONTUR = (s_utils.getRazdelItemsCount("KONTUR", bin_file)) * Constants.INT_32_LENGTH;
             List<int> value_konturs = new List<int>();
             value_konturs.Add(0);
             value_konturs.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("KONTUR", 1, kol_KONTUR, bin_file)));
-            Message("-Считали KONTUR (" + kol_KONTUR + " байт, " + (kol_KONTUR / 4) + " элементов)", 85);
+            Message("-Считали KONTUR (" + kol_KONTUR + " байт, " + (kol_KONTUR / Constants.INT_32_LENGTH) + " элементов)", 85);
 
-            int kol_SAVKON = (s_utils.getRazdelItemsCount("SAVKON", bin_file)) * 4;
+            int kol_SAVKON = (s_utils.getRazdelItemsCount("SAVKON", bin_file)) * Constants.INT_32_LENGTH;
             List<int> value_savkons = new List<int>();
             value_savkons.Add(0);
             value_savkons.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("SAVKON", 1, kol_SAVKON, bin_file)));
-            Message("-Считали SAVKON (" + kol_SAVKON + " байт, " + (kol_SAVKON / 4) + " элементов)", 85);
+            Message("-Считали SAVKON (" + kol_SAVKON + " байт, " + (kol_SAVKON / Constants.INT_32_LENGTH) + " элементов)", 85);
 
-            int kol_SVKNTR = (s_utils.getRazdelItemsCount("SVKNTR", bin_file)) * 4;
+            int kol_SVKNTR = (s_utils.getRazdelItemsCount("SVKNTR", bin_file)) * Constants.INT_32_LENGTH;
             List<int> value_svkons = new List<int>();
             value_svkons.Add(0);
             value_svkons.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("SVKNTR", 1, kol_SVKNTR, bin_file)));
-            Message("-Считали SVKNTR (" + kol_SVKNTR + " байт, " + (kol_SVKNTR / 4) + " элементов)", 85);
+            Message("-Считали SVKNTR (" + kol_SVKNTR + " байт, " + (kol_SVKNTR / Constants.INT_32_LENGTH) + " элементов)", 85);
             
             int kol_METKON = (s_utils.getRazdelItemsCount("METKON", bin_file));
             List<string> metki_konturs = new List<string>();
@@ -411,22 +406,22 @@ namespace SData
             metki_konturs.AddRange(s_utils.getStringFromBinaryBySize(s_utils.getBytesFromSPBRazdel("METKON", 1, kol_METKON * 4, bin_file), 4));
             Message("-Считали METKON (" + (kol_METKON * 4) + " байт, " + (kol_METKON) + " элементов)", 85);
             
-            int kol_WWKON = (s_utils.getRazdelItemsCount("WWKON", bin_file)) * 4;
+            int kol_WWKON = (s_utils.getRazdelItemsCount("WWKON", bin_file)) * Constants.INT_32_LENGTH;
             List<int> wwkons = new List<int>();
             wwkons.Add(0);
             wwkons.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WWKON", 1, kol_WWKON, bin_file)));
-            Message("-Считали WWKON (" + kol_WWKON + " байт, " + (kol_WWKON / 4) + " элементов)", 85);
+            Message("-Считали WWKON (" + kol_WWKON + " байт, " + (kol_WWKON / Constants.INT_32_LENGTH) + " элементов)", 85);
 
-            int kol_WNMKON = (s_utils.getRazdelItemsCount("WNMKON", bin_file)) * 4;
+            int kol_WNMKON = (s_utils.getRazdelItemsCount("WNMKON", bin_file)) * Constants.INT_32_LENGTH;
             List<int> wnames = new List<int>();
             wnames.Add(0);
             wnames.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WNMKON", 1, kol_WNMKON, bin_file)));
-            Message("-Считали WNMKON (" + kol_WNMKON + " байт, " + (kol_WNMKON / 4) + " элементов)", 85);
+            Message("-Считали WNMKON (" + kol_WNMKON + " байт, " + (kol_WNMKON / Constants.INT_32_LENGTH) + " элементов)", 85);
 
-            int kol_STNKON = (s_utils.getRazdelItemsCount("STNKON", bin_file)) * 8;
+            int kol_STNKON = (s_utils.getRazdelItemsCount("STNKON", bin_file)) * Constants.ST_LENGTH;
             List<s_utils.ST> kon_names_STN = new List<s_utils.ST>();
             kon_names_STN.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STNKON", 1, kol_STNKON, bin_file)));
-            Message("-Считали STNKON (" + kol_STNKON + " байт, " + (kol_STNKON / 8) + " элементов)", 85);
+            Message("-Считали STNKON (" + kol_STNKON + " байт, " + (kol_STNKON / Constants.ST_LENGTH) + " элементов)", 85);
 
             int kol_NAMKON = (s_utils.getRazdelItemsCount("NAMKON", bin_file));
             List<string> kon_names = new List<string>();
@@ -434,22 +429,22 @@ namespace SData
             kon_names.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("NAMKON", 1, kol_NAMKON, bin_file), kon_names_STN));
             Message("-Считали NAMKON (" + kol_NAMKON + " байт, " + (kol_NAMKON) + " элементов)", 85);
 
-            int kol_GRKON = (s_utils.getRazdelItemsCount("GRKON", bin_file)) * 4;
+            int kol_GRKON = (s_utils.getRazdelItemsCount("GRKON", bin_file)) * Constants.INT_32_LENGTH;
             List<int> grkons = new List<int>();
             grkons.Add(0);
             grkons.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("GRKON", 1, kol_GRKON, bin_file)));
-            Message("-Считали GRKON (" + kol_GRKON + " байт, " + (kol_GRKON / 4) + " элементов)", 85);
+            Message("-Считали GRKON (" + kol_GRKON + " байт, " + (kol_GRKON / Constants.INT_32_LENGTH) + " элементов)", 85);
 
-            int kol_GRK = (s_utils.getRazdelItemsCount("GRK", bin_file)) * 8;
+            int kol_GRK = (s_utils.getRazdelItemsCount("GRK", bin_file)) * Constants.ST_LENGTH;
             List<s_utils.ST> grk_grk = new List<s_utils.ST>();
             grk_grk.Add(new s_utils.ST());
             grk_grk.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("GRK", 1, kol_GRK, bin_file)));
-            Message("-Считали GRK (" + kol_GRK + " байт, " + (kol_GRK / 8) + " элементов)", 85);
+            Message("-Считали GRK (" + kol_GRK + " байт, " + (kol_GRK / Constants.ST_LENGTH) + " элементов)", 85);
 
-            int kol_GRKSTN = (s_utils.getRazdelItemsCount("GRKSTN", bin_file)) * 8;
+            int kol_GRKSTN = (s_utils.getRazdelItemsCount("GRKSTN", bin_file)) * Constants.ST_LENGTH;
             List<s_utils.ST> grk_stn = new List<s_utils.ST>();
             grk_stn.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("GRKSTN", 1, kol_GRKSTN, bin_file)));
-            Message("-Считали GRKSTN (" + kol_GRKSTN + " байт, " + (kol_GRKSTN / 8) + " элементов)", 85);
+            Message("-Считали GRKSTN (" + kol_GRKSTN + " байт, " + (kol_GRKSTN / Constants.ST_LENGTH) + " элементов)", 85);
 
             int kol_GRKNAM = (s_utils.getRazdelItemsCount("GRKNAM", bin_file));
             List<string> grk_nam = new List<string>();
@@ -460,16 +455,16 @@ namespace SData
             List<t_OPKON> tempOPKON = new List<t_OPKON>();
             tempOPKON.Add(new t_OPKON());
             int kol_OPKON = (s_utils.getRazdelItemsCount("OPKON", bin_file));
-            int length_OPKONn_i = 3 * 4;
+            int length_OPKONn_i = 3 * Constants.INT_32_LENGTH;
             int all_length_OPKON = kol_OPKON*length_OPKONn_i;
             byte[] bytes_OPKON = s_utils.getBytesFromSPBRazdel("OPKON", 1, all_length_OPKON, bin_file);
             for (int i = 0; i < kol_OPKON; i++)
             {
-                t_OPKON ONE_OPLKON = new t_OPKON();
-                ONE_OPLKON.n_par = BitConverter.ToInt32(bytes_OPKON, i * length_OPKONn_i + 0 * 4);
-                ONE_OPLKON.from_value = BitConverter.ToSingle(bytes_OPKON, i * length_OPKONn_i + 1 * 4);
-                ONE_OPLKON.to_value = BitConverter.ToSingle(bytes_OPKON, i * length_OPKONn_i + 2 * 4);
-                tempOPKON.Add(ONE_OPLKON);
+                t_OPKON one_OPKON = new t_OPKON();
+                one_OPKON.n_par = BitConverter.ToInt32(bytes_OPKON, i * length_OPKONn_i + 0 * Constants.INT_32_LENGTH);
+                one_OPKON.from_value = BitConverter.ToSingle(bytes_OPKON, i * length_OPKONn_i + 1 * Constants.INT_32_LENGTH);
+                one_OPKON.to_value = BitConverter.ToSingle(bytes_OPKON, i * length_OPKONn_i + 2 * Constants.INT_32_LENGTH);
+                tempOPKON.Add(one_OPKON);
             }
             bytes_OPKON = null;
 
