@@ -115,30 +115,30 @@ namespace SData
         public void loadForFromSPB(string filename)
         {
             Message("Начало метода чтения разделов с данными по формулам", 81);
-            vsegmCS.TSegmBase fbn_bin = null;
-            vsegmCS.VBaz.baz_wklbz(ref fbn_bin, 4, filename);
+            vsegmCS.TSegmBase baza = null;
+            vsegmCS.VBaz.baz_wklbz(ref baza, 4, filename);
             GC.Collect();
 
             //STFOR--
-            int STFOR_count = Utilities.s_utils.getRazdelItemsCount("STFOR", fbn_bin)*8;
+            int STFOR_count = Utilities.s_utils.getRazdelItemsCount("STFOR", baza) * Utilities.Constants.ST_LENGTH;
             List<Utilities.s_utils.ST> l_ST_FOR = new List<Utilities.s_utils.ST>();
             l_ST_FOR.Add(new Utilities.s_utils.ST());
-            l_ST_FOR.AddRange(Utilities.s_utils.getSTFromBinary(Utilities.s_utils.getBytesFromSPBRazdel("STFOR", 1, STFOR_count, fbn_bin)));
-            Message("-Считали STFOR (" + STFOR_count + " байт, " + (STFOR_count / 8) + " элементов)", 85);
+            l_ST_FOR.AddRange(Utilities.s_utils.getSTFromBinary(Utilities.s_utils.getBytesFromSPBRazdel("STFOR", 1, STFOR_count, baza)));
+            Message("-Считали STFOR (" + STFOR_count + " байт, " + (STFOR_count / Utilities.Constants.ST_LENGTH) + " элементов)", 85);
             //STZFOR--
-            int STZFOR_count = Utilities.s_utils.getRazdelItemsCount("STZFOR", fbn_bin) * 8;
+            int STZFOR_count = Utilities.s_utils.getRazdelItemsCount("STZFOR", baza) * Utilities.Constants.ST_LENGTH;
             List<Utilities.s_utils.ST> l_ST_STZFOR = new List<Utilities.s_utils.ST>();
-            l_ST_STZFOR.AddRange(Utilities.s_utils.getSTFromBinary(Utilities.s_utils.getBytesFromSPBRazdel("STZFOR", 1, STZFOR_count, fbn_bin)));
-            Message("-Считали STZFOR (" + STZFOR_count + " байт, " + (STZFOR_count / 8) + " элементов)", 85);
+            l_ST_STZFOR.AddRange(Utilities.s_utils.getSTFromBinary(Utilities.s_utils.getBytesFromSPBRazdel("STZFOR", 1, STZFOR_count, baza)));
+            Message("-Считали STZFOR (" + STZFOR_count + " байт, " + (STZFOR_count / Utilities.Constants.ST_LENGTH) + " элементов)", 85);
             //FOR--
-            int FOR_count = Utilities.s_utils.getRazdelItemsCount("FOR", fbn_bin);
+            int FOR_count = Utilities.s_utils.getRazdelItemsCount("FOR", baza);
             List<string> l_for_FOR = new List<string>();
             l_for_FOR.Add("");
-            l_for_FOR.AddRange(Utilities.s_utils.getStringFormBinaryByST(Utilities.s_utils.getBytesFromSPBRazdel("FOR", 1, FOR_count, fbn_bin), l_ST_STZFOR));
+            l_for_FOR.AddRange(Utilities.s_utils.getStringFormBinaryByST(Utilities.s_utils.getBytesFromSPBRazdel("FOR", 1, FOR_count, baza), l_ST_STZFOR));
             Message("-Считали FOR (" + FOR_count + " байт, " + FOR_count + " элементов)", 85);
             l_ST_STZFOR.Clear();
             l_ST_STZFOR.TrimExcess();
-            vsegmCS.VBaz.baz_wykbz(fbn_bin);
+            vsegmCS.VBaz.baz_wykbz(baza);
             GC.Collect();
             
             for (int ST_id = 1; ST_id < l_ST_FOR.Count; ST_id++)
@@ -166,10 +166,10 @@ namespace SData
         public void saveForToSPB(string filename, List <List<int>> ST_elem_id_TO_formula_ids)
         {
             Message("Начало метода записи разделов с данными по формулам", 81);
-            vsegmCS.TSegmBase fbn_bin = null;
-            vsegmCS.VBaz.baz_wklbz(ref fbn_bin, 4, filename);
+            vsegmCS.TSegmBase baza = null;
+            vsegmCS.VBaz.baz_wklbz(ref baza, 4, filename);
             int ST_FOR_count = spm_formuls.Count;
-            byte[] b_ST_FOR = new byte[ST_elem_id_TO_formula_ids.Count*8];
+            byte[] b_ST_FOR = new byte[ST_elem_id_TO_formula_ids.Count * Utilities.Constants.ST_LENGTH];
             int ST_FOR_actual_count = 0;
             List<string> l_for_string = new List<string>();
             for (int i = 1; i < ST_FOR_count; i++)//первая пустая
@@ -178,18 +178,18 @@ namespace SData
             int FOR_actual_count = 0;
             l_for_string.Clear();
             l_for_string.TrimExcess();
-            byte[] b_STZ_FOR = new byte[ST_FOR_count*8];
+            byte[] b_STZ_FOR = new byte[ST_FOR_count * Utilities.Constants.ST_LENGTH];
             int STZ_FOR_actual_count = 0;
-            int curr_fm0_id_FOR = 1;//пропускаем первый 
-            int curr_fm0_si_STZFOR = 1;//пропускаем первый
+            int curr_id_FOR = 1;//пропускаем первый 
+            int curr_letter_STZFOR = 1;//пропускаем первый
             for (int i = 1; i < ST_elem_id_TO_formula_ids.Count; i++)
             {
                 //заполняем ST_FOR
-                byte[] lenght_fm1_ST_FOR = BitConverter.GetBytes(ST_elem_id_TO_formula_ids[i].Count);
-                byte[] start_fm1_ST_FOR = BitConverter.GetBytes(curr_fm0_id_FOR);
-                curr_fm0_id_FOR += ST_elem_id_TO_formula_ids[i].Count;
-                ST_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(lenght_fm1_ST_FOR, b_ST_FOR, lenght_fm1_ST_FOR.Length, ST_FOR_actual_count);
-                ST_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(start_fm1_ST_FOR, b_ST_FOR, start_fm1_ST_FOR.Length, ST_FOR_actual_count);
+                byte[] lenght_ST_FOR = BitConverter.GetBytes(ST_elem_id_TO_formula_ids[i].Count);
+                byte[] start_ST_FOR = BitConverter.GetBytes(curr_id_FOR);
+                curr_id_FOR += ST_elem_id_TO_formula_ids[i].Count;
+                ST_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(lenght_ST_FOR, b_ST_FOR, lenght_ST_FOR.Length, ST_FOR_actual_count);
+                ST_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(start_ST_FOR, b_ST_FOR, start_ST_FOR.Length, ST_FOR_actual_count);
                 for (int j = 0; j < ST_elem_id_TO_formula_ids[i].Count; j++)
                 {
                     int formula_id = ST_elem_id_TO_formula_ids[i][j];
@@ -198,22 +198,22 @@ namespace SData
                     FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(b_formula, byte_FOR, b_formula.Length, FOR_actual_count);
                     //STZFOR
                     byte[] b_STZFOR_lenght = BitConverter.GetBytes(spm_formuls[formula_id].formula.Length);
-                    byte[] b_STZFOR_start = BitConverter.GetBytes(curr_fm0_si_STZFOR);
-                    curr_fm0_si_STZFOR += spm_formuls[formula_id].formula.Length;
+                    byte[] b_STZFOR_start = BitConverter.GetBytes(curr_letter_STZFOR);
+                    curr_letter_STZFOR += spm_formuls[formula_id].formula.Length;
                     STZ_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(b_STZFOR_lenght, b_STZ_FOR, b_STZFOR_lenght.Length, STZ_FOR_actual_count);
                     STZ_FOR_actual_count = Utilities.s_utils.copyByteArrayToByteArray(b_STZFOR_start, b_STZ_FOR, b_STZFOR_start.Length, STZ_FOR_actual_count);
                 }
             }
-            vsegmCS.VBaz.bbb_zapbzb(fbn_bin, "STFOR", 1, ST_FOR_actual_count, b_ST_FOR);
+            vsegmCS.VBaz.bbb_zapbzb(baza, "STFOR", 1, ST_FOR_actual_count, b_ST_FOR);
             b_ST_FOR = new byte[0];
-            Message("-Записали STFOR (" + ST_FOR_actual_count + " байт, " + (ST_FOR_actual_count/8) + " элементов)", 85);
-            vsegmCS.VBaz.bbb_zapbzb(fbn_bin, "STZFOR", 1, STZ_FOR_actual_count, b_STZ_FOR);
+            Message("-Записали STFOR (" + ST_FOR_actual_count + " байт, " + (ST_FOR_actual_count / Utilities.Constants.ST_LENGTH) + " элементов)", 85);
+            vsegmCS.VBaz.bbb_zapbzb(baza, "STZFOR", 1, STZ_FOR_actual_count, b_STZ_FOR);
             b_STZ_FOR = new byte[0];
-            Message("-Записали STZFOR (" + STZ_FOR_actual_count + " байт, " + (STZ_FOR_actual_count / 8) + " элементов)", 85);
-            vsegmCS.VBaz.bbb_zapbzb(fbn_bin, "FOR", 1, FOR_actual_count, byte_FOR);
+            Message("-Записали STZFOR (" + STZ_FOR_actual_count + " байт, " + (STZ_FOR_actual_count / Utilities.Constants.ST_LENGTH) + " элементов)", 85);
+            vsegmCS.VBaz.bbb_zapbzb(baza, "FOR", 1, FOR_actual_count, byte_FOR);
             byte_FOR = new byte[0];
             Message("-Записали FOR (" + FOR_actual_count + " байт, " + (FOR_actual_count/1) + " элементов)", 85);
-            vsegmCS.VBaz.baz_wykbz(fbn_bin);
+            vsegmCS.VBaz.baz_wykbz(baza);
             GC.Collect();
             Message("Конец метода записи разделов с данными по формулам", 80);
         }
