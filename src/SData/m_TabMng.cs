@@ -57,42 +57,34 @@ namespace SData
             int elementsCount;
             //------------------------------------------------------------------
             elementsCount = Utilities.s_utils.getRazdelItemsCount("TABL", Segment);
-            _TABL = new byte[elementsCount]; ;
             _TABL = Utilities.s_utils.getBytesFromSPBRazdel("TABL", 1, elementsCount, Segment);
             Message("-Считали TABL (" + elementsCount + " байт, " + elementsCount / 1 + " элементов)", 85);
             //------------------------------------------------------------------
-            elementsCount = Utilities.s_utils.getRazdelItemsCount("stnTBL", Segment) * 8;
-            _stnTBL = new byte[elementsCount];
+            elementsCount = Utilities.s_utils.getRazdelItemsCount("stnTBL", Segment) * Utilities.Constants.ST_LENGTH;
             _stnTBL = Utilities.s_utils.getBytesFromSPBRazdel("stnTBL", 1, elementsCount, Segment);
-            Message("-Считали stnTBL (" + elementsCount + " байт, " + elementsCount / 8 + " элементов)", 85);
+            Message("-Считали stnTBL (" + elementsCount + " байт, " + elementsCount / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //------------------------------------------------------------------
-            elementsCount = Utilities.s_utils.getRazdelItemsCount("kstTBL", Segment) * 4;
-            _kstTBL = new byte[elementsCount];
+            elementsCount = Utilities.s_utils.getRazdelItemsCount("kstTBL", Segment) * Utilities.Constants.INT_32_LENGTH;
             _kstTBL = Utilities.s_utils.getBytesFromSPBRazdel("kstTBL", 1, elementsCount, Segment);
-            Message("-Считали kstTBL (" + elementsCount + " байт, " + elementsCount / 4 + " элементов)", 85);
+            Message("-Считали kstTBL (" + elementsCount + " байт, " + elementsCount / Utilities.Constants.INT_32_LENGTH + " элементов)", 85);
             //------------------------------------------------------------------
             elementsCount = Utilities.s_utils.getRazdelItemsCount("SHAPKA", Segment);
-            _SHAPKA = new byte[elementsCount];
             _SHAPKA = Utilities.s_utils.getBytesFromSPBRazdel("SHAPKA", 1, elementsCount, Segment);
             Message("-Считали SHAPKA (" + elementsCount + " байт, " + elementsCount / 1 + " элементов)", 85);
             //------------------------------------------------------------------
-            elementsCount = Utilities.s_utils.getRazdelItemsCount("stSHPK", Segment) * 8;
-            _stSHPK = new byte[elementsCount];
+            elementsCount = Utilities.s_utils.getRazdelItemsCount("stSHPK", Segment) * Utilities.Constants.ST_LENGTH;
             _stSHPK = Utilities.s_utils.getBytesFromSPBRazdel("stSHPK", 1, elementsCount, Segment);
-            Message("-Считали stSHPK (" + elementsCount + " байт, " + elementsCount / 8 + " элементов)", 85);
+            Message("-Считали stSHPK (" + elementsCount + " байт, " + elementsCount / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //------------------------------------------------------------------
-            elementsCount = Utilities.s_utils.getRazdelItemsCount("stTABL", Segment) * 8;
-            _stTABL = new byte[elementsCount];
+            elementsCount = Utilities.s_utils.getRazdelItemsCount("stTABL", Segment) * Utilities.Constants.ST_LENGTH;
             _stTABL = Utilities.s_utils.getBytesFromSPBRazdel("stTABL", 1, elementsCount, Segment);
-            Message("-Считали stTABL (" + elementsCount + " байт, " + elementsCount / 8 + " элементов)", 85);
+            Message("-Считали stTABL (" + elementsCount + " байт, " + elementsCount / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //------------------------------------------------------------------
-            elementsCount = Utilities.s_utils.getRazdelItemsCount("stzTBL", Segment) * 8;
-            _stzTBL = new byte[elementsCount];
+            elementsCount = Utilities.s_utils.getRazdelItemsCount("stzTBL", Segment) * Utilities.Constants.ST_LENGTH;
             _stzTBL = Utilities.s_utils.getBytesFromSPBRazdel("stzTBL", 1, elementsCount, Segment);
-            Message("-Считали stzTBL (" + elementsCount + " байт, " + elementsCount / 8 + " элементов)", 85);
+            Message("-Считали stzTBL (" + elementsCount + " байт, " + elementsCount / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //------------------------------------------------------------------
             elementsCount = Utilities.s_utils.getRazdelItemsCount("zTBL", Segment);
-            _zTBL = new byte[elementsCount];
             _zTBL = Utilities.s_utils.getBytesFromSPBRazdel("zTBL", 1, elementsCount, Segment);
             Message("-Считали zTBL (" + elementsCount + " байт, " + elementsCount / 1 + " элементов)", 85);
             //------------------------------------------------------------------
@@ -112,22 +104,22 @@ namespace SData
             Message("-Записали TABL (" + _TABL.Length + " байт, " + _TABL.Length / 1 + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stnTBL", 1, _stnTBL.Length, _stnTBL);
-            Message("-Записали stnTBL (" + _stnTBL.Length + " байт, " + _stnTBL.Length / 8 + " элементов)", 85);
+            Message("-Записали stnTBL (" + _stnTBL.Length + " байт, " + _stnTBL.Length / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "kstTBL", 1, _kstTBL.Length, _kstTBL);
-            Message("-Записали kstTBL (" + _kstTBL.Length + " байт, " + _kstTBL.Length / 4 + " элементов)", 85);
+            Message("-Записали kstTBL (" + _kstTBL.Length + " байт, " + _kstTBL.Length / Utilities.Constants.INT_32_LENGTH + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "SHAPKA", 1, _SHAPKA.Length, _SHAPKA);
             Message("-Записали SHAPKA (" + _SHAPKA.Length + " байт, " + _SHAPKA.Length / 1 + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stSHPK", 1, _stSHPK.Length, _stSHPK);
-            Message("-Записали stSHPK (" + _stSHPK.Length + " байт, " + _stSHPK.Length / 8 + " элементов)", 85);
+            Message("-Записали stSHPK (" + _stSHPK.Length + " байт, " + _stSHPK.Length / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stTABL", 1, _stTABL.Length, _stTABL);
-            Message("-Записали stTABL (" + _stTABL.Length + " байт, " + _stTABL.Length / 8 + " элементов)", 85);
+            Message("-Записали stTABL (" + _stTABL.Length + " байт, " + _stTABL.Length / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "stzTBL", 1, _stzTBL.Length, _stzTBL);
-            Message("-Записали stzTBL (" + _stzTBL.Length + " байт, " + _stzTBL.Length / 8 + " элементов)", 85);
+            Message("-Записали stzTBL (" + _stzTBL.Length + " байт, " + _stzTBL.Length / Utilities.Constants.ST_LENGTH + " элементов)", 85);
             //--------------------------------------------------
             VBaz.bbb_zapbzb(Segment, "zTBL", 1, _zTBL.Length, _zTBL);
             Message("-Записали zTBL (" + _zTBL.Length + " байт, " + _zTBL.Length / 1 + " элементов)", 85);
