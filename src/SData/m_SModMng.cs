@@ -170,8 +170,8 @@ namespace SData
         public void saveSModToSPB(string filename)
         {
             Message("Начало метода записи разделов с данными по структурным моделям", 81);
-            TSegmBase sreder = null;
-            VBaz.baz_wklbz(ref sreder, 4, filename);
+            TSegmBase baza = null;
+            VBaz.baz_wklbz(ref baza, 4, filename);
             System.GC.Collect();
 
             List<int> TSEPList = new List<int>();
@@ -230,46 +230,46 @@ namespace SData
             }
 
             //Запись в Раздел TSEP
-            byte[] inputInByte_tsep = new byte[TSEPList.Count * 4];
+            byte[] inputInByte_tsep = new byte[TSEPList.Count * Constants.INT_32_LENGTH];
             int itsep = 0;
             for (int i = 0; i < TSEPList.Count; i++)
             {
                 byte[] tmp = BitConverter.GetBytes(TSEPList[i]);
-                itsep = s_utils.copyByteArrayToByteArray(tmp, inputInByte_tsep, 4, itsep);
+                itsep = s_utils.copyByteArrayToByteArray(tmp, inputInByte_tsep, Constants.INT_32_LENGTH, itsep);
             }
-            VBaz.bbb_zapbzb(sreder, "TSEP", 1, inputInByte_tsep.Length, inputInByte_tsep);
+            VBaz.bbb_zapbzb(baza, "TSEP", 1, inputInByte_tsep.Length, inputInByte_tsep);
             inputInByte_tsep = new byte[] { }; //Очищаем массив 
             TSEPList = new List<int>(); //Очищаем Лист
             TSEPList.TrimExcess();
-            Message("-Записали TSEP (" + itsep + " байт, " + (itsep / 4) + " элементов)", 85);
+            Message("-Записали TSEP (" + itsep + " байт, " + (itsep / Constants.INT_32_LENGTH) + " элементов)", 85);
 
             //Запись в Раздел PARA
-            byte[] inputInByte_para = new byte[ParaList.Count * 4];
+            byte[] inputInByte_para = new byte[ParaList.Count * Constants.INT_32_LENGTH];
             int ipara = 0;
             for (int i = 0; i < ParaList.Count; i++)
             {
                 byte[] tmp = BitConverter.GetBytes(ParaList[i]);
-                ipara = s_utils.copyByteArrayToByteArray(tmp, inputInByte_para, 4, ipara);
+                ipara = s_utils.copyByteArrayToByteArray(tmp, inputInByte_para, Constants.INT_32_LENGTH, ipara);
             }
-            VBaz.bbb_zapbzb(sreder, "PARA", 1, inputInByte_para.Length, inputInByte_para);
+            VBaz.bbb_zapbzb(baza, "PARA", 1, inputInByte_para.Length, inputInByte_para);
             inputInByte_para = new byte[] { }; //Очищаем массив 
             ParaList = new List<int>(); //Очищаем Лист
             ParaList.TrimExcess();
-            Message("-Записали PARA (" + ipara + " байт, " + ipara / 4 + " элементов)", 85);
+            Message("-Записали PARA (" + ipara + " байт, " + ipara / Constants.INT_32_LENGTH + " элементов)", 85);
 
             //Запись в Раздел BIMATR
-            byte[] inputInByte_bimatr = new byte[BIMATRList.Count * 4];
+            byte[] inputInByte_bimatr = new byte[BIMATRList.Count * Constants.INT_32_LENGTH];
             int ibimatr = 0;
             for (int i = 0; i < BIMATRList.Count; i++)
             {
                 byte[] tmp = BitConverter.GetBytes(BIMATRList[i]);
-                ibimatr = s_utils.copyByteArrayToByteArray(tmp, inputInByte_bimatr, 4, ibimatr);
+                ibimatr = s_utils.copyByteArrayToByteArray(tmp, inputInByte_bimatr, Constants.INT_32_LENGTH, ibimatr);
             }
-            VBaz.bbb_zapbzb(sreder, "BIMATR", 1, inputInByte_bimatr.Length, inputInByte_bimatr);
+            VBaz.bbb_zapbzb(baza, "BIMATR", 1, inputInByte_bimatr.Length, inputInByte_bimatr);
             inputInByte_bimatr = new byte[] { }; //Очищаем массив 
             BIMATRList = new List<int>(); //Очищаем Лист
             BIMATRList.TrimExcess();
-            Message("-Записали BIMATR (" + ibimatr + " байт, " + ibimatr / 4 + " элементов)", 85);
+            Message("-Записали BIMATR (" + ibimatr + " байт, " + ibimatr / Constants.INT_32_LENGTH + " элементов)", 85);
             System.GC.Collect();
 
             //Запись в Раздел OPSTRM
@@ -308,10 +308,10 @@ namespace SData
                 for (j = 0; (j < adgras_bytearray.Length && j < 4); j++) { inputInByte[il] = adgras_bytearray[j]; il++; }
             }
 
-            VBaz.bbb_zapbzb(sreder, "OPSTRM", 1, inputInByte.Length, inputInByte);
+            VBaz.bbb_zapbzb(baza, "OPSTRM", 1, inputInByte.Length, inputInByte);
             Message("-Записали OPSTRM (" + il + " байт, " + il / 60 + " элементов)", 85);
             inputInByte = new byte[] { }; //Очищаем массив OPSTRM
-            VBaz.baz_wykbz(sreder);
+            VBaz.baz_wykbz(baza);
             System.GC.Collect();
             Message("Конец метода записи разделов с данными по структурным моделям", 80);
         }
@@ -323,14 +323,14 @@ namespace SData
         public void loadSModFromSPB(string filename)
         {
             Message("Начало метода чтения разделов с данными по структурным моделям", 81);
-            TSegmBase sreder = null;
-            VBaz.baz_wklbz(ref sreder, 4, filename);
+            TSegmBase baza = null;
+            VBaz.baz_wklbz(ref baza, 4, filename);
             System.GC.Collect();
 
             //Считываем Раздел OPSTRM во временный список            
-            int str_count = s_utils.getRazdelItemsCount("OPSTRM", sreder);
+            int str_count = s_utils.getRazdelItemsCount("OPSTRM", baza);
             int b = 60;
-            byte[] inputInByte = s_utils.getBytesFromSPBRazdel("OPSTRM", 1, str_count * b, sreder);
+            byte[] inputInByte = s_utils.getBytesFromSPBRazdel("OPSTRM", 1, str_count * b, baza);
             for (int i = 0; i < str_count; i++)
             {
                 OPSTRM s = new OPSTRM();
@@ -363,13 +363,13 @@ namespace SData
             Message("-Считали OPSTRM (" + (str_count * 60) + " байт, " + str_count + " элементов)", 85);
 
             //-Считываем Раздел NOMSTM
-            int L_nomstm = s_utils.getRazdelItemsCount("NOMSTM", sreder)*4;
+            int L_nomstm = s_utils.getRazdelItemsCount("NOMSTM", baza) * Constants.INT_32_LENGTH;
 
             List<int> NOMSTMList = new List<int>();
             NOMSTMList.Add(0); //Пустой элемент задача 0 быть
-            NOMSTMList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("NOMSTM", 1, L_nomstm, sreder)));
+            NOMSTMList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("NOMSTM", 1, L_nomstm, baza)));
 
-            Message("-Считали NOMSTM (" + L_nomstm + " байт, " + L_nomstm / 4 + " элементов)", 85);
+            Message("-Считали NOMSTM (" + L_nomstm + " байт, " + L_nomstm / Constants.INT_32_LENGTH + " элементов)", 85);
 
             for (int i = 1; i < NOMSTMList.Count; i++)
             {
@@ -382,31 +382,31 @@ namespace SData
             NOMSTMList.Clear(); NOMSTMList.TrimExcess();
 
             //-Считываем Раздел TSEP
-            int L_tsep = s_utils.getRazdelItemsCount("TSEP", sreder) * 4;
+            int L_tsep = s_utils.getRazdelItemsCount("TSEP", baza) * Constants.INT_32_LENGTH;
 
             List<int> TSEPList = new List<int>();
             TSEPList.Add(0); //Пустой элемент задача 0 быть
-            TSEPList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TSEP", 1, L_tsep, sreder)));
+            TSEPList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TSEP", 1, L_tsep, baza)));
             
-            Message("-Считали TSEP (" + L_tsep + " байт, " + L_tsep / 4 + " элементов)", 85);
+            Message("-Считали TSEP (" + L_tsep + " байт, " + L_tsep / Constants.INT_32_LENGTH + " элементов)", 85);
 
             //-Считываем Раздел PARA
-            int L_para = s_utils.getRazdelItemsCount("PARA", sreder) * 4;
+            int L_para = s_utils.getRazdelItemsCount("PARA", baza) * Constants.INT_32_LENGTH;
 
             List<int> ParaList = new List<int>();
             ParaList.Add(0); //Пустой элемент задача 0 быть
-            ParaList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("PARA", 1, L_para, sreder)));
+            ParaList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("PARA", 1, L_para, baza)));
 
-            Message("-Считали PARA (" + L_para + " байт, " + L_para / 4 + " элементов)", 85);
+            Message("-Считали PARA (" + L_para + " байт, " + L_para / Constants.INT_32_LENGTH + " элементов)", 85);
 
             //-Считываем Раздел BIMATR
-            int L_bimatr = s_utils.getRazdelItemsCount("BIMATR", sreder) * 4;
+            int L_bimatr = s_utils.getRazdelItemsCount("BIMATR", baza) * Constants.INT_32_LENGTH;
 
             List<int> BIMATRList = new List<int>();
             BIMATRList.Add(0); //Пустой элемент задача 0 быть
-            BIMATRList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("BIMATR", 1, L_bimatr, sreder)));
+            BIMATRList.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("BIMATR", 1, L_bimatr, baza)));
 
-            Message("-Считали BIMATR (" + L_bimatr + " байт, " + L_bimatr / 4 + " элементов)", 85);
+            Message("-Считали BIMATR (" + L_bimatr + " байт, " + L_bimatr / Constants.INT_32_LENGTH + " элементов)", 85);
 
             //-Распределяем считанные разделы по моделям
             for (int i = 1; i < spm_opstrm.Count; i++)
@@ -423,7 +423,7 @@ namespace SData
             }
 
             Message("--Сформировали матрицы", 85);
-            VBaz.baz_wykbz(sreder);
+            VBaz.baz_wykbz(baza);
             System.GC.Collect();
 
             Message("Конец метода чтения разделов с данными по структурным моделям", 80);
@@ -438,7 +438,7 @@ namespace SData
             if (matr_ints.Count < 2) return resultDictionary;
             if (DictElemIDsToMetka.Count <= 0 || DictKontIDsToMetka.Count <= 0) return resultDictionary;
 
-            int bitsInOneRow = matr_ints[0];
+            int intsInOneRow = matr_ints[0];
             int rowCount = matr_ints[1];
             int indMatrIntsList = 2;
             
@@ -446,7 +446,7 @@ namespace SData
             {
                 List<string> ValMarksList = new List<string>();
                 int num_in_bm = 1;
-                for (int j = 0; j < bitsInOneRow; j++,indMatrIntsList++)
+                for (int j = 0; j < intsInOneRow; j++,indMatrIntsList++)
                 {
                     BitArray bitarray;
                     try
@@ -500,22 +500,22 @@ namespace SData
                 if (MatrMarksDict.ContainsKey(ep[j]))
                 {
                     //Получили осмысленную строку
-                    List<bool> be = new List<bool>();
+                    List<bool> row_bits = new List<bool>();
                     for (int k = 0; k < kp.Length; k++)
-                        if (MatrMarksDict[ep[j]].Contains(kp[k])) be.Add(true); else be.Add(false);
-                    List<bool> bbb = new List<bool>();
-                    for (int k = 0; k < be.Count; k++)
+                        if (MatrMarksDict[ep[j]].Contains(kp[k])) row_bits.Add(true); else row_bits.Add(false);
+                    List<bool> byte_bits = new List<bool>();
+                    for (int k = 0; k < row_bits.Count; k++)
                     {
-                        bbb.Add(be[k]);
-                        if (bbb.Count == 8) 
+                        byte_bits.Add(row_bits[k]);
+                        if (byte_bits.Count == 8) 
                         {
-                            blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(bbb.ToArray())));
-                            bbb = new List<bool>();
+                            blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(byte_bits.ToArray())));
+                            byte_bits = new List<bool>();
                         }
                     }
-                    for (int k = bbb.Count; k < 8; k++)  bbb.Add(false);
-                    blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(bbb.ToArray()))); 
-                    bbb = new List<bool>();
+                    for (int k = byte_bits.Count; k < 8; k++)  byte_bits.Add(false);
+                    blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(byte_bits.ToArray()))); 
+                    byte_bits = new List<bool>();
                     if (blist.Count < h * 4)
                         for (int k = blist.Count; k < h * 4; k++) blist.Add(0);
                 }
@@ -535,7 +535,7 @@ namespace SData
             if (matr_ints.Count < 2) return resultDictionary;
             if (DictElemIDsToMetka.Count <= 0) return resultDictionary;
 
-            int bitsInOneRow = matr_ints[0];
+            int intsInOneRow = matr_ints[0];
             int rowCount = matr_ints[1];
             int indMatrIntsList = 2;
 
@@ -543,7 +543,7 @@ namespace SData
             {
                 List<string> ValMarksList = new List<string>();
                 int num_in_bm = 1;
-                for (int j = 0; j < bitsInOneRow; j++, indMatrIntsList++)
+                for (int j = 0; j < intsInOneRow; j++, indMatrIntsList++)
                 {
                     BitArray bitarray = new BitArray(matr_ints.GetRange(indMatrIntsList, 1).ToArray());
 
@@ -587,12 +587,12 @@ namespace SData
                 if (MatrMarksDict.ContainsKey(ep[j]))
                 {
                     //Получили осмысленную строку
-                    List<bool> be = new List<bool>();
+                    List<bool> byte_bits = new List<bool>();
                     for (int k = 0; k < ep.Length; k++)
                     {
-                        if (MatrMarksDict[ep[j]].Contains(ep[k])) be.Add(true); else be.Add(false);
-                        if (be.Count == 8 || k == ep.Length - 1)
-                        { blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(be.ToArray()))); be = new List<bool>(); }
+                        if (MatrMarksDict[ep[j]].Contains(ep[k])) byte_bits.Add(true); else byte_bits.Add(false);
+                        if (byte_bits.Count == 8 || k == ep.Length - 1)
+                        { blist.Add(s_utils.convertBitArrayToOneByte(new BitArray(byte_bits.ToArray()))); byte_bits = new List<bool>(); }
                     } 
                 }
 
