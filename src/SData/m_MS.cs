@@ -60,7 +60,7 @@ namespace SData
             ST_ms_id_TO_pms_ids.Add(new List<int>());
 
             internal_ORIENT = new List<int[]>();
-            internal_ORIENT.Add(new int[24]);
+            internal_ORIENT.Add(new int[Constants.NPAR_LENGTH]);
 
             urgent_level = 0;
         }
@@ -230,9 +230,9 @@ namespace SData
             int lenght = 0;
 
             lenght = s_utils.getRazdelItemsCount("STMS", baseGroup) * (Constants.ST_LENGTH);
-            List<s_utils.ST> ST_ms_id_TO_ms_ms = new List<s_utils.ST>();
-            ST_ms_id_TO_ms_ms.Add(new s_utils.ST());
-            ST_ms_id_TO_ms_ms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STMS", 1, lenght, baseGroup)));
+            List<s_utils.ST> ST_elem_id_TO_ms = new List<s_utils.ST>();
+            ST_elem_id_TO_ms.Add(new s_utils.ST());
+            ST_elem_id_TO_ms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STMS", 1, lenght, baseGroup)));
             Message("-Считали STMS (" + lenght + " байт, " + lenght / (Constants.ST_LENGTH) + " элементов)", 85);
 
             lenght = s_utils.getRazdelItemsCount("MS", baseGroup) * (Constants.ST_LENGTH);
@@ -268,11 +268,11 @@ namespace SData
             lenght = s_utils.getRazdelItemsCount("ORIENT", baseGroup);
             int struct_length = (Constants.NPAR_LENGTH) * (Constants.INT_32_LENGTH);
             internal_ORIENT = new List<int[]>();
-            internal_ORIENT.Add(new int[24]);
+            internal_ORIENT.Add(new int[Constants.NPAR_LENGTH]);
             byte[] bts = s_utils.getBytesFromSPBRazdel("ORIENT", 1, lenght * struct_length, baseGroup);
             for (int x = 0; x < lenght; x++)
             {
-                int[] st = new int[24];
+                int[] st = new int[Constants.NPAR_LENGTH];
                 st[0] = BitConverter.ToInt32(bts, x * struct_length);
                 st[1] = BitConverter.ToInt32(bts, x * struct_length + 4);
                 st[2] = BitConverter.ToInt32(bts, x * struct_length + 8);
@@ -307,10 +307,10 @@ namespace SData
             GC.Collect();
 
             // Сформируем множество МС 
-            for (int elem_exemplar_id = 1; elem_exemplar_id < ST_ms_id_TO_ms_ms.Count; elem_exemplar_id++)
+            for (int elem_exemplar_id = 1; elem_exemplar_id < ST_elem_id_TO_ms.Count; elem_exemplar_id++)
             {
-                int begin_id = ST_ms_id_TO_ms_ms[elem_exemplar_id].adr;
-                int count = ST_ms_id_TO_ms_ms[elem_exemplar_id].lenght;
+                int begin_id = ST_elem_id_TO_ms[elem_exemplar_id].adr;
+                int count = ST_elem_id_TO_ms[elem_exemplar_id].lenght;
                 for (int i = 0; i < count; i++)
                 {
                     int ind = begin_id + i;
@@ -318,10 +318,10 @@ namespace SData
                         this.AddMS(elem_exemplar_id, spl_MS[ind].from, spl_MS[ind].to);
                 }
             }
-            ST_ms_id_TO_ms_ms.Clear();
-            ST_ms_id_TO_ms_ms.TrimExcess();
+            ST_elem_id_TO_ms.Clear();
+            ST_elem_id_TO_ms.TrimExcess();
             spl_MS.Clear();
-            ST_ms_id_TO_ms_ms.TrimExcess();
+            ST_elem_id_TO_ms.TrimExcess();
 
             // Сформируем множество PMS
             for (int ms_number_in_ST_ms_id_TO_ms_pms = 1; ms_number_in_ST_ms_id_TO_ms_pms < ST_ms_id_TO_pms_ms.Count; ms_number_in_ST_ms_id_TO_ms_pms++)
@@ -475,7 +475,6 @@ namespace SData
                 byte[] a23 = BitConverter.GetBytes(this.internal_ORIENT[x][23]);
                
                 int j = 0;
-                j = 0;
                 for (; (j < a0.Length) && (j < 4); j++) { ORIENT_bts[ORIENT_bts_posit] = a0[j]; ORIENT_bts_posit++; }
                 j = 0;
                 for (; (j < a1.Length) && (j < 4); j++) { ORIENT_bts[ORIENT_bts_posit] = a1[j]; ORIENT_bts_posit++; }
