@@ -1,19 +1,20 @@
 using System;
+using System.Collections.Generic;
 namespace SData
 {    /// <summary> <para>Представляет собой класс, регламентирующий работу с данными:   парамтеры  </para>    </summary>
     ///   <description>      <para>Поставшик данный представляет собой хранение параметров - идентификаторов и значений    </para>	</description>
     [Serializable]
     public class i_Parameter
     {
-        System.Collections.Generic.List<c_Parameter_identification> _parameter_iden;
-        System.Collections.Generic.List<c_Parameter_value> _parameter_value;
+        List<c_Parameter_identification> _parameter_iden;
+        List<c_Parameter_value> _parameter_value;
         /// <summary>id здесь - индекс для списка</summary>
         int _par_id;
         /// <summary>id идентификатора для данного параметра</summary>
         int _par_iden_id;
         /// <summary>Создает объекта данного класса</summary>
         public i_Parameter(int par_id, int par_iden_id
-            , System.Collections.Generic.List<c_Parameter_identification> parameter_iden, System.Collections.Generic.List<c_Parameter_value> parameter_value)
+            , List<c_Parameter_identification> parameter_iden, List<c_Parameter_value> parameter_value)
         {
             _par_id = par_id;
             _par_iden_id = par_iden_id;

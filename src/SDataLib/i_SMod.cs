@@ -26,24 +26,24 @@ namespace SData
         int _id;
         List<m_SModMng.OPSTRM> _opstrm;
 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> _tsep;
+        Dictionary<int, List<int>> _tsep;
 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> _para;
+        Dictionary<int, List<int>> _para;
 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>>
+        Dictionary<int, Dictionary<string, List<string>>>
             _matr_prop;
 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>>
+        Dictionary<int, Dictionary<string, List<string>>>
             _justMatr_prop; 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>>
+        Dictionary<int, Dictionary<string, List<string>>>
             _justNotMatr_prop; 
-        System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>>
+        Dictionary<int, Dictionary<string, List<string>>>
             _matr_graf;
 
-        System.Collections.Generic.List<bool> _deleted, _added, _modified;
+        List<bool> _deleted, _added, _modified;
         /// <summary>Создает объект данного класса</summary>
-        public i_SMod(int id, List<m_SModMng.OPSTRM> opstrm, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> tsep, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> para, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>> matr_prop, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>> justMatr_prop, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>> justNotMatr_prop, 
-            System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<string, List<string>>> matr_graf, System.Collections.Generic.List<bool> added_status, System.Collections.Generic.List<bool> deleted_status, System.Collections.Generic.List<bool> modified_status)
+        public i_SMod(int id, List<m_SModMng.OPSTRM> opstrm, Dictionary<int, List<int>> tsep, Dictionary<int, List<int>> para, Dictionary<int, Dictionary<string, List<string>>> matr_prop, Dictionary<int, Dictionary<string, List<string>>> justMatr_prop, Dictionary<int, Dictionary<string, List<string>>> justNotMatr_prop, 
+            Dictionary<int, Dictionary<string, List<string>>> matr_graf, List<bool> added_status, List<bool> deleted_status, List<bool> modified_status)
         {
             _id = id;
             _opstrm = opstrm;
@@ -61,17 +61,17 @@ namespace SData
         /// <summary>
         /// "matr_prop", "string" - матрица связности
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, List<string>> SMod
+        public Dictionary<string, List<string>> SMod
         {
             get { return _matr_prop[_id]; }
             set { _matr_prop[_id] = value; }
         }
-        public System.Collections.Generic.Dictionary<string, List<string>> justSMod
+        public Dictionary<string, List<string>> justSMod
         {
             get { return _justMatr_prop[_id]; }
             set { _justMatr_prop[_id] = value; }
         }
-        public System.Collections.Generic.Dictionary<string, List<string>> justNotSMod
+        public Dictionary<string, List<string>> justNotSMod
         {
             get { return _justNotMatr_prop[_id]; }
             set { _justNotMatr_prop[_id] = value; }
@@ -79,7 +79,7 @@ namespace SData
         /// <summary>
         /// "matr_graf", "string" - матрица расширенной графической структуры 
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, List<string>> GRas
+        public Dictionary<string, List<string>> GRas
         {
             get { return _matr_graf[_id]; }
             set { _matr_graf[_id] = value; }
@@ -89,7 +89,7 @@ namespace SData
         /// <summary>
         /// "tsep", "int" - технологические операторы заданные в матрице связности и технологической карты
         /// </summary>
-        public System.Collections.Generic.List<int> Atsep
+        public List<int> Atsep
         {
             get { return _tsep[_id]; }
             set { _tsep[_id] = value; }
@@ -97,7 +97,7 @@ namespace SData
         /// <summary>
         /// "para", "int" - параметры автоматных операторов
         /// </summary>
-        public System.Collections.Generic.List<int> Apara
+        public List<int> Apara
         {
             get { return _para[_id]; }
             set { _para[_id] = value; }
