@@ -291,9 +291,8 @@ namespace SData
         public event eWantToGetAllExemplarsIDsDelegate eWantToGetAllExemplarsIDs;
         public List<int> GetAllExemplarsIDs()
         {
-            List<int> tmp = new List<int>();
             if (eWantToGetAllExemplarsIDs != null) return eWantToGetAllExemplarsIDs(obj_comm.id);
-            else return tmp;
+            else return new List<int>();
         }
 
         public delegate c_Object_common eWantToChangeSpecDelegate(int exemplar_elem_id, string new_spec);

@@ -423,8 +423,7 @@ namespace SData
         //  event д получить список допусков по id модели
         List<int> Emng_Elem_eNeededTsepList(int nomstm_id)
         {
-            List<int> arr = null;
-            arr = mng_SMod.GetSMod(nomstm_id).Atsep;
+            List<int> arr = mng_SMod.GetSMod(nomstm_id).Atsep;
             if (arr != null)
                 return arr;
             return new List<int>();
@@ -870,8 +869,8 @@ namespace SData
         //Вернуть список формул
         public List<i_Formula> GetFormuls(int ElemId)
         {
-            int analod_id = mng_Elem.GetElem(ElemId).id_analog;
-            return mng_For.GetFormuls( mng_Elem.GetST_analog_elem_id_TO_formula_ids()[analod_id]);
+            int analog_id = mng_Elem.GetElem(ElemId).id_analog;
+            return mng_For.GetFormuls( mng_Elem.GetST_analog_elem_id_TO_formula_ids()[analog_id]);
         }
 
         #endregion api Работа с формулами

@@ -42,23 +42,23 @@ namespace SData
             Razdels = GenerateRazdelsTitleFromBZFile(BZFile);
             LengthSize += SerrializedStruct<TRazdelTitle>.TypeSize() * Razdels.Count;
             byte[] result = new byte[LengthSize];
-            TSegmBaseTitle test_base = new TSegmBaseTitle();
-            test_base.sName = "test_base";
-            test_base.RazdelCount = Razdels.Count;
-            test_base.ModifyDate = "111";
-            byte[] _test_base = test_base.ToArray();
+            TSegmBaseTitle base_title = new TSegmBaseTitle();
+            base_title.sName = "test_base";
+            base_title.RazdelCount = Razdels.Count;
+            base_title.ModifyDate = "111";
+            byte[] base_title_bytes = base_title.ToArray();
             int result_index = 0;
             for (int i = 0; i < SerrializedStruct<TSegmBaseTitle>.TypeSize(); i++)
             {
-                result[result_index] = _test_base[i];
+                result[result_index] = base_title_bytes[i];
                 result_index++;
             }
             for (int i = 0; i < Razdels.Count; i++)
             {
-                byte[] _test_razdel = Razdels[i].ToArray();
+                byte[] razdel_title_bytes = Razdels[i].ToArray();
                 for (int j = 0; j < SerrializedStruct<TRazdelTitle>.TypeSize(); j++)
                 {
-                    result[result_index] = _test_razdel[j];
+                    result[result_index] = razdel_title_bytes[j];
                     result_index++;
                 }
             }
@@ -76,7 +76,6 @@ namespace SData
             {
                 string tmpLine = sr.ReadLine();
                 string[] SplitLine = tmpLine.Split(':');
-                string tmpNumber = SplitLine[0];
                 string tmpName = "";
                 char[] _name = new char[6];
                 char[] _charSplitLine = SplitLine[1].ToCharArray();
